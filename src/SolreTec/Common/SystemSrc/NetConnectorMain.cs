@@ -1,0 +1,50 @@
+using org.ElvoMex.Core;
+using org.ElvoMex.Core.FiniteStateMachine;
+using org.ElvoMex.Core.Service;
+using SolreTec.Common.SystemSrc.CommonScenes.NetConnector.States;
+using UnityEngine;
+
+namespace SolreTec.Common.SystemSrc
+{
+    /// <summary>
+    /// Replaces the global Model and Fsm with the Wi-Fi setup states. It does this in Awake so they
+    /// exist before Start runs "Init".
+    /// </summary>
+    public class NetConnectorMain : MonoBehaviourTool
+    {
+        public NetConnectorMain()
+        {
+            AddAwake(AwakeThis);
+            AddStart(StartThis);
+        }
+
+        private void AwakeThis()
+        {
+            Settings.Model = new org.ElvoMex.Core.Model.SimpleModel();
+
+            Settings.Fsm = new FSM();
+            Settings.Fsm.Add(new SNetInit());
+            Settings.Fsm.Add(new SNetConnectChoose());
+            Settings.Fsm.Add(new SNetConnectLink());
+            Settings.Fsm.Add(new SNetConnectWifi());
+            Settings.Fsm.Add(new SNetCheckWifiConnect());
+            Settings.Fsm.Add(new SNetSelectWifi());
+        }
+
+        private void StartThis()
+        {
+            Settings.Fsm.Start("Init");
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+            Settings.Fsm?.DoUpdate(Time.deltaTime);
+            // The Return key is sent to the current state as an "EnterKey" button press.
+            if (Input.GetKeyDown(KeyCode.Return))
+            {
+                Settings.Fsm?.Invoke("OnBtn", "EnterKey");
+            }
+        }
+    }
+}
