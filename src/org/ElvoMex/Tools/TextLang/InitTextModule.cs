@@ -1,7 +1,7 @@
 using UnityEngine;
 using SmartFormat;
 using org.ElvoMex.Core;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Core.SmartFormat;
 using org.ElvoMex.Core.Translation;
 using System.Globalization;
@@ -35,8 +35,7 @@ namespace org.ElvoMex.Tools.TextLang
 
             Text.Init(tables);
             // Plural rules use English unless a format call supplies another language.
-            Smart.Default.GetFormatterExtension<SmartFormat.Extensions.PluralLocalizationFormatter>()
-                .DefaultTwoLetterISOLanguageName = defaultLang;
+            CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo(defaultLang);
 
             // Установка языка интерфейса (например, "de-DE" для немецкого)
             Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");

@@ -1,0 +1,11 @@
+namespace SolreTec.Common
+{
+    public enum EGameType
+    {
+        Unknown,
+        Rocket,
+        FruitsSlot,
+        MiniApps,
+        Mobile
+    }
+}

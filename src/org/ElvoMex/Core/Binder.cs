@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Generic;
+
+namespace org.ElvoMex.Core
+{
+    /// <summary>
+    /// AutoBind binds a handler on the current model's EventManager until the component is
+    /// destroyed. BindOnStart runs at Start.
+    /// </summary>
+    public class Binder : MonoBehaviourTool
+    {
+        private readonly List<Action> _unbinds = new();
+
+        public Binder()
+        {
+            AddStart(BindOnStart);
+            AddDestroy(UnbindAll);
+        }
+
+        protected virtual void BindOnStart()
+        {
+        }
+
+        protected void AutoBind(string eventName, Action method) =>
+            Keep(eventName, method, events => events.Bind(eventName, method));
+
+        protected void AutoBind<T>(string eventName, DEventMethod<T> method) =>
+            Keep(eventName, method, events => events.Bind(eventName, method));
+
+        protected void AutoBind<T1, T2>(string eventName, Action<T1, T2> method) =>
+            Keep(eventName, method, events => events.Bind(eventName, method));
+
+        protected void AutoBind<T1, T2, T3>(string eventName, Action<T1, T2, T3> method) =>
+            Keep(eventName, method, events => events.Bind(eventName, method));
+
+        private void Keep(string eventName, Delegate method, Action<EventManager> bind)
+        {
+            var events = Model.EventManager;
+            bind(events);
+            _unbinds.Add(() => events.Remove(eventName, method));
+        }
+
+        private void UnbindAll()
+        {
+            _unbinds.ForEach(unbind => unbind());
+            _unbinds.Clear();
+        }
+    }
+}

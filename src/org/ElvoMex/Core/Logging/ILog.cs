@@ -1,0 +1,6 @@
+namespace org.ElvoMex.Core.Logging
+{
+    public interface ILog
+    {
+    }
+}

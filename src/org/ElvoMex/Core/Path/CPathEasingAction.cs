@@ -1,0 +1,4 @@
+namespace org.ElvoMex.Core.Path
+{
+    public delegate void CPathEasingAction(float value);
+}

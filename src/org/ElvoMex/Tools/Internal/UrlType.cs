@@ -1,0 +1,8 @@
+namespace org.ElvoMex.Tools.Internal
+{
+    public enum UrlType
+    {
+        Prod,
+        Stage
+    }
+}
