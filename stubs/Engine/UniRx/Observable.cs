@@ -34,7 +34,9 @@ namespace UniRx
 
     public static class Scheduler
     {
-        public static readonly IScheduler ThreadPool = new Handle(ThreadPoolScheduler.Instance);
+        /// <summary>Pool threads (no dedicated thread per subscription).</summary>
+        public static readonly IScheduler ThreadPool =
+            new Handle(System.Reactive.Concurrency.Scheduler.DisableOptimizations(ThreadPoolScheduler.Instance, typeof(ISchedulerLongRunning)));
         public static readonly IScheduler MainThread = new Handle(MainThreadScheduler.Instance);
 
         internal static RxScheduler Of(IScheduler scheduler) => ((Handle)scheduler).Rx;

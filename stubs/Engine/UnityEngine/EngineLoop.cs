@@ -224,8 +224,9 @@ namespace UnityEngine
 
         /// <summary>
         /// Copies an object; for a GameObject or component, the whole GameObject with its children and components.
-        /// Serialized fields are copied (for engine types all but [NonSerialized] ones); references into the copied
-        /// hierarchy, in fields, arrays and lists, point at the copies. Awake and OnEnable run for active copies.
+        /// Serialized fields are copied (for engine types all but [NonSerialized] ones), [Serializable] data deeply;
+        /// references into the copied hierarchy, in fields, arrays and lists, point at the copies, others stay.
+        /// Awake and OnEnable run for active copies.
         /// </summary>
         internal static Object Clone(Object original, Transform parent, bool worldPositionStays, (Vector3 p, Quaternion r)? pose)
         {
@@ -293,6 +294,12 @@ namespace UnityEngine
                     return list;
                 case IDictionary d:
                     return Activator.CreateInstance(d.GetType(), d);
+                case not null when value.GetType() is var t && t.IsDefined(typeof(SerializableAttribute), false) &&
+                                   t.Assembly != typeof(object).Assembly && t.Assembly != typeof(Object).Assembly:
+                    var data = t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) != null
+                        ? Activator.CreateInstance(t, true) : RuntimeHelpers.GetUninitializedObject(t);
+                    CopyFields(value, data, map);
+                    return data;
                 default:
                     return value;
             }
