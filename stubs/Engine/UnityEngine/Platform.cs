@@ -205,7 +205,7 @@ namespace UnityEngine
         };
 
         public static T FromJson<T>(string json) => JsonSerializer.Deserialize<T>(json, Options);
-        public static string ToJson(object obj) => JsonSerializer.Serialize(obj, obj.GetType(), Options);
+        public static string ToJson(object obj) => obj == null ? "" : JsonSerializer.Serialize(obj, obj.GetType(), Options);
 
         static void Fields(JsonTypeInfo info)
         {
