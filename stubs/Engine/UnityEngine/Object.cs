@@ -33,11 +33,13 @@ namespace UnityEngine
             if (obj) EngineLoop.Pending.Add(obj);
         }
 
-        /// <summary>Keeps the root of the target's hierarchy through scene loads.</summary>
+        /// <summary>Keeps a root object (with its children) through scene loads; warns for any other object.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             var go = (target as Component)?.gameObject ?? target as GameObject;
-            if (go) go.transform.Root.gameObject.keep = true;
+            if (!go) return;
+            if (go.transform.parentT is null) go.keep = true;
+            else Debug.Log("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
         }
 
         public static implicit operator bool(Object exists) => exists is not null && !exists.destroyed;

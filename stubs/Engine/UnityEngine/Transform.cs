@@ -14,7 +14,6 @@ namespace UnityEngine
         public Vector3 localScale { get; set; } = Vector3.one;
         public Transform parent { get => parentT; set => SetParent(value); }
         public int childCount => children.Count;
-        internal Transform Root => parentT?.Root ?? this;
         internal Vector3 lossyScale => parentT is null ? localScale : Vector3.Scale(parentT.lossyScale, localScale);
 
         public Vector3 position
@@ -41,7 +40,12 @@ namespace UnityEngine
         public void SetParent(Transform parent) => SetParent(parent, true);
 
         /// <summary>worldPositionStays keeps the world pose; otherwise the local values stay.</summary>
-        public void SetParent(Transform parent, bool worldPositionStays) => EngineLoop.Change(gameObject, () =>
+        public void SetParent(Transform parent, bool worldPositionStays)
+        {
+            if (!ReferenceEquals(parent, parentT)) EngineLoop.Change(gameObject, () => Reparent(parent, worldPositionStays));
+        }
+
+        void Reparent(Transform parent, bool worldPositionStays)
         {
             Vector3 p = position, s = lossyScale;
             var r = rotation;
@@ -50,7 +54,7 @@ namespace UnityEngine
             position = p;
             rotation = r;
             localScale = Vector3.Div(s, parent?.lossyScale ?? Vector3.one);
-        });
+        }
 
         internal void Attach(Transform parent)
         {
