@@ -14,6 +14,7 @@ namespace org.ElvoMex.Core
     {
         private static readonly ILog Logger = LogManager.GetLogger("App");
 
+#pragma warning disable CA2255 // meant here: the program's logging is set up as this assembly loads
         [ModuleInitializer]
         internal static void Configure()
         {
