@@ -22,22 +22,22 @@ namespace org.ElvoMex.Core
         }
 
         protected void AutoBind(string eventName, Action method) =>
-            Keep(eventName, method, events => events.Bind(eventName, method));
+            Keep(eventName, method).Bind(eventName, method);
 
         protected void AutoBind<T>(string eventName, DEventMethod<T> method) =>
-            Keep(eventName, method, events => events.Bind(eventName, method));
+            Keep(eventName, method).Bind(eventName, method);
 
         protected void AutoBind<T1, T2>(string eventName, Action<T1, T2> method) =>
-            Keep(eventName, method, events => events.Bind(eventName, method));
+            Keep(eventName, method).Bind(eventName, method);
 
         protected void AutoBind<T1, T2, T3>(string eventName, Action<T1, T2, T3> method) =>
-            Keep(eventName, method, events => events.Bind(eventName, method));
+            Keep(eventName, method).Bind(eventName, method);
 
-        private void Keep(string eventName, Delegate method, Action<EventManager> bind)
+        private EventManager Keep(string eventName, Delegate method)
         {
             var events = Model.EventManager;
-            bind(events);
             _unbinds.Add(() => events.Remove(eventName, method));
+            return events;
         }
 
         private void UnbindAll()
