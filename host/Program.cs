@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using org.ElvoMex.Tools;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace GameHost
+{
+    /// <summary>
+    /// The start: does the engine's part and no more. Registers the scene builders, loads the first
+    /// scene, runs the frame loop in real time until Application.Quit, and turns typed lines into input.
+    /// </summary>
+    public static class Program
+    {
+        private const float FrameTime = 1f / 60f;
+        private static readonly ConcurrentQueue<string> Lines = new();
+
+        public static void Main(string[] args)
+        {
+            Application.dataPath = Path.Combine(Environment.CurrentDirectory, "Game_Data");
+            Application.persistentDataPath = Path.Combine(Environment.CurrentDirectory, "persistent");
+            CommandLineArgs.RepackCommandArgs();
+            Scenes.SingleInstance = true;
+            Scenes.RegisterAll();
+            SceneManager.LoadScene(Scenes.First);
+
+            new Thread(ReadLines) { IsBackground = true }.Start();
+            var clock = Stopwatch.StartNew();
+            var last = clock.Elapsed;
+            while (!EngineLoop.QuitRequested)
+            {
+                while (Lines.TryDequeue(out var line)) Input(line);
+                var now = clock.Elapsed;
+                EngineLoop.RunFrame((float)(now - last).TotalSeconds);
+                last = now;
+                var rest = FrameTime - (clock.Elapsed - now).TotalSeconds;
+                if (rest > 0) Thread.Sleep(TimeSpan.FromSeconds(rest));
+            }
+
+            EngineLoop.Shutdown();
+        }
+
+        private static void ReadLines()
+        {
+            string line;
+            while ((line = Console.ReadLine()) != null) Lines.Enqueue(line);
+        }
+
+        /// <summary>
+        /// "key Return" presses a key for one frame; "quit" quits; any other line is typed text.
+        /// </summary>
+        public static void Input(string line)
+        {
+            var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 2 && parts[0] == "key" && Enum.TryParse<KeyCode>(parts[1], true, out var key))
+                UnityEngine.Input.PressKey(key);
+            else if (line.Trim() == "quit")
+                Application.Quit();
+            else
+                UnityEngine.Input.Type(line);
+        }
+    }
+}
