@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using org.ElvoMex.Core;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using ZalmeNo.Internal.Proto.QuadaNia;
 using UnityEngine;
 using YamlDotNet.Serialization;

@@ -85,7 +85,7 @@ namespace SolreTec.Common.SystemSrc
             }
             
             _time -= timeMls;
-            GlobalModel.Set("SystemMessage", Translation.Text.Get(_msgFormat, GameUtils.FormatMonospace(string.Format("{0:F1}", _time / 1000f), _mspace)));
+            Settings.GlobalModel.Set("SystemMessage", org.ElvoMex.Core.Translation.Text.Get(_msgFormat, GameUtils.FormatMonospace(string.Format("{0:F1}", _time / 1000f), _mspace)));
             if (_time <= 0f)
             {
                 _end?.Invoke();

@@ -24,6 +24,7 @@ namespace org.ElvoMex.Core
             public string PathUpdateFolder { get; set; }
             public long PingGood { get; set; }
             public Dictionary<UrlType, List<ServerDataConnection>> AvailableConnections { get; set; }
+            public string DnsServer { get; set; } = "8.8.8.8";
         }
 
         private static Data _values;
@@ -59,6 +60,11 @@ namespace org.ElvoMex.Core
         public static Dictionary<UrlType, List<ServerDataConnection>> AvailableConnections => Values.AvailableConnections;
 
         public static long PingGood => Values.PingGood;
+
+        /// <summary>
+        /// The DNS server that resolves the game server's host names.
+        /// </summary>
+        public static string DnsServer => Values.DnsServer;
 
         private static string Folder(string path) =>
             Directory.CreateDirectory(System.IO.Path.Combine(Application.persistentDataPath, path)).FullName;

@@ -21,7 +21,7 @@ namespace SolreTec.Common.Internal.Client {
                             try {
                                 List<System.Net.IPAddress> ips = ResolveDomainSync(
                                     con.AddressTcp,
-                                    "8.8.8.8"
+                                    org.ElvoMex.Core.Cfg.DnsServer
                                 );
 
                                 // When DNS gives nothing, the host is parsed as a literal IP; if

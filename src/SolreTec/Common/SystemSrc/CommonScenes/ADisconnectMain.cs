@@ -2,7 +2,7 @@ using System;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Internal;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using org.ElvoMex.Core.Translation;
 using SolreTec.Common.Internal.Client;
 using ZalmeNo.Internal.Proto.QuadaNia;

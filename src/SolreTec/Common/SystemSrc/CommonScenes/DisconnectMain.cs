@@ -1,7 +1,7 @@
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Internal;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using SolreTec.Common.Internal.Client;
 using ZalmeNo.Internal.Proto.QuadaNia;
 using UnityEngine;

@@ -1,7 +1,7 @@
 using System;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.FiniteStateMachine;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using UnityEngine.SceneManagement;
 
 namespace SolreTec.Common.SystemSrc.States

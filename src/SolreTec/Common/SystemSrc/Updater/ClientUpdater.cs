@@ -12,7 +12,7 @@ using UnityEngine.Networking;
 using UniRx;
 using log4net;
 using SolreTec.Common.Internal.Client;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using Action = System.Action;
 
 namespace SolreTec.Common.SystemSrc.Updater
@@ -85,7 +85,7 @@ namespace SolreTec.Common.SystemSrc.Updater
                     _log.Debug($"GetJsonURL: [{ex.RawErrorMessage}]");
                     if (ex.HasResponse)
                     {
-                        if (ex.StatusCode == 404)
+                        if ((int)ex.StatusCode == 404)
                         {
                             _log.Debug($"No updates");
                             return;

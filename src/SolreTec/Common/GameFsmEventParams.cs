@@ -1,0 +1,7 @@
+namespace SolreTec.Common
+{
+    public static class GameFsmEventParams
+    {
+        public const string OnRestartEvent = "OnRestartEvent";
+    }
+}
