@@ -27,7 +27,7 @@ namespace org.ElvoMex.Tools.Internal
             _log = log;
         }
 
-        public bool Connected => _client?.Connected == true;
+        public virtual bool Connected => _client?.Connected == true;
 
         /// <summary>
         /// Does nothing while connected or connecting.

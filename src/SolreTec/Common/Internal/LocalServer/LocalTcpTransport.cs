@@ -1,0 +1,18 @@
+using log4net;
+using org.ElvoMex.Tools.Internal;
+
+namespace SolreTec.Common.Internal.LocalServer
+{
+    /// <summary>
+    /// Stands in for the game server's connection in demo play: always connected, never dials; Disconnect only
+    /// raises Disconnected.
+    /// </summary>
+    public class LocalTcpTransport : TcpTransport
+    {
+        public LocalTcpTransport(TcpConfig config, ILog log) : base(config, log)
+        {
+        }
+
+        public override bool Connected => true;
+    }
+}
