@@ -33,7 +33,9 @@ namespace SolreTec.Common.SingleGames
 
         protected int PlayerIndex { get; }
 
-        protected string Field(string field)
+        protected const string BalanceRealCode = "BalanceReal";
+
+        protected string Field([System.Runtime.CompilerServices.CallerMemberName] string field = "")
         {
             return CommonUtils.Field(PlayerIndex, field);
         }
