@@ -2,7 +2,10 @@ using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using Device;
+using org.ElvoMex.Core;
 using org.ElvoMex.Tools;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -24,6 +27,11 @@ namespace GameHost
             Application.persistentDataPath = Path.Combine(Environment.CurrentDirectory, "persistent");
             CommandLineArgs.RepackCommandArgs();
             Scenes.SingleInstance = true;
+            Scenes.Demo = CommandLineArgs.GetFlagBool("demo");
+            ButtonPanel.Connect(Enumerable.Range(1, Scenes.Seats).ToArray());
+            // Nothing is drawn: the messages the screens would show are printed.
+            foreach (var key in new[] { "SystemMessage", "DisconnectMessage", "UpdaterMessage" })
+                Settings.GlobalModel.EventManager.Bind<object>(Constants.OnChanged(key), text => Console.WriteLine($"[screen] {key} = {text}"));
             Scenes.RegisterAll();
             SceneManager.LoadScene(Scenes.First);
 
@@ -50,10 +58,12 @@ namespace GameHost
         }
 
         /// <summary>
-        /// "key Return" presses a key for one frame; "quit" quits; any other line is typed text.
+        /// "key Return" presses a key for one frame; "quit" quits; "3 first" presses seat 3's first
+        /// button (see ButtonPanel); any other line is typed text.
         /// </summary>
         public static void Input(string line)
         {
+            if (ButtonPanel.Input(line)) return;
             var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 2 && parts[0] == "key" && Enum.TryParse<KeyCode>(parts[1], true, out var key))
                 UnityEngine.Input.PressKey(key);

@@ -1,7 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
+using FruitSlots.InternalFruit;
 using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.TextLang;
+using SolreTec;
+using SolreTec.Common;
+using SolreTec.Common.Internal.Client;
+using SolreTec.Common.StellarPrefabs;
+using SolreTec.Common.SystemSrc.CommonScenes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -9,36 +17,85 @@ namespace GameHost
 {
     /// <summary>
     /// Scene builders: each creates a scene's objects and components in code and sets what a scene
-    /// file would set. Objects are built inactive, filled, then activated, so Awake sees the values.
+    /// file would set. Objects that need values before Awake are built inactive, filled, then activated.
     /// </summary>
-    public static class Scenes
+    public static partial class Scenes
     {
         public const string First = "LauncherPin";
 
         /// <summary>The program itself sets this; tests leave it off so no other process is closed.</summary>
         public static bool SingleInstance;
 
+        /// <summary>Seats at the cabinet, each with its button panel.</summary>
+        public const int Seats = 4;
+
+        /// <summary>Play against the in-process demo server (GameClient's "LocalServerEnable").</summary>
+        public static bool Demo;
+
+        /// <summary>The game objects that the game scene switches between, by game type; the games add theirs.</summary>
+        private static readonly Dictionary<EGameType, Func<GameObject>> GamePrefabs = new();
+
         public static void RegisterAll()
         {
             SceneManager.Register(First, BuildLauncherPin);
+            SceneManager.Register("Disconnect", () => new GameObject("DisconnectMain").AddComponent<DisconnectMain>());
+            SceneManager.Register(CommonUtils.SceneSelectGameLoad, BuildGame);
+            RegisterSystem();
+            RegisterRocket();
+            RegisterFruit();
         }
 
-        private static void BuildLauncherPin()
-        {
-            StartupObjects();
-        }
+        /// <summary>The system scenes (updates, network setup, screen settings); SystemScenes.cs.</summary>
+        static partial void RegisterSystem();
+
+        /// <summary>Adds the Rocket game to GamePrefabs; RocketScene.cs.</summary>
+        static partial void RegisterRocket();
+
+        /// <summary>Adds the Fruit slots game to GamePrefabs; FruitScene.cs.</summary>
+        static partial void RegisterFruit();
 
         private static GameObject _startup;
 
-        /// <summary>The start-up objects, kept across scenes; built once.</summary>
-        private static void StartupObjects()
+        private static void BuildLauncherPin()
         {
-            if (_startup != null) return;
-            _startup = new GameObject("Startup");
-            _startup.AddComponent<DontDestroyOnLoad>();
-            if (SingleInstance) new GameObject("SingleInstanceService").AddComponent<SingleInstanceService>();
-            new GameObject("SceneLogger").AddComponent<SceneLogger>();
-            new GameObject("InitTextSystem").AddComponent<InitTextSystem>();
+            if (_startup == null)
+            {
+                _startup = new GameObject("Startup");
+                _startup.AddComponent<DontDestroyOnLoad>();
+                if (SingleInstance) new GameObject("SingleInstanceService").AddComponent<SingleInstanceService>();
+                new GameObject("SceneLogger").AddComponent<SceneLogger>();
+                new GameObject("InitTextSystem").AddComponent<InitTextSystem>();
+                Inactive("GameClient", out GameClient client);
+                client.Set("_enableDebugLogicServer", Demo);
+                client.gameObject.AddComponent<FruitGameClientRegister>();
+                client.gameObject.SetActive(true);
+            }
+
+            new GameObject("LauncherMain").AddComponent<LauncherMain>();
+        }
+
+        /// <summary>The game's scene: the object of the current game type, switched by SystemScenesInitializer.</summary>
+        private static void BuildGame()
+        {
+            var collection = new GamePrefabCollection().Set("_items", GamePrefabs.Select(p =>
+            {
+                var prefab = p.Value();
+                prefab.SetActive(false);
+                return new GamePrefabData(p.Key, prefab);
+            }).ToList());
+            var root = Inactive("Game", out SystemScenesInitializer initializer);
+            initializer.Set("_gamePrefabCollection", collection).Set("_container", root.transform);
+            root.SetActive(true);
+        }
+
+        /// <summary>An inactive object holding a new component, to be filled and then activated.</summary>
+        public static GameObject Inactive<T>(string name, out T component, Transform parent = null) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            if (parent != null) go.transform.SetParent(parent, false);
+            component = go.AddComponent<T>();
+            return go;
         }
 
         /// <summary>Sets a serialized field, private or inherited, as a scene file would.</summary>
@@ -46,7 +103,7 @@ namespace GameHost
         {
             for (var type = target.GetType(); type != null; type = type.BaseType)
             {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
                 if (info == null) continue;
                 info.SetValue(target, value);
                 return target;
