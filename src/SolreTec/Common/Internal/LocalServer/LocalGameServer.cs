@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using Google.Protobuf;
 using ZalmeNo.Internal.Proto.QuadaNia;
 
@@ -9,29 +10,43 @@ namespace SolreTec.Common.Internal.LocalServer
     /// <summary>
     /// Stands in for the game server: its state and rules, behind the demo play (GameTcpClientLocal) and the TCP
     /// stand-in (stubs/GameServer) alike. State is kept per device (token): a PIN until it is paired, a balance
-    /// per seat and the one connection it subscribed with. Every call and timer runs under one lock.
+    /// per seat, its bets and the one connection it subscribed with; the pilot rounds are shared by all. Every
+    /// request and timer tick runs under one lock; pushes are sent after it.
     /// </summary>
-    public class LocalGameServer
+    public partial class LocalGameServer
     {
         public const int Seats = 8;
+        /// <summary>
+        /// Money is counted in hundredths, as ValueFormat shows it.
+        /// </summary>
         public const ulong StartBalance = 100000;
         const string Currency = "EUR";
 
         /// <summary>
-        /// Server flags by the key the client reads (maintenance, block_device, license_key, disclaimer_age,
-        /// home_play_qr_block); sent with the fruit info.
+        /// The flags by their model names, to the keys the client reads (StellarConfig).
         /// </summary>
-        public readonly Dictionary<string, string> Flags = new();
-        public string Rtp = "96";
+        static readonly Dictionary<string, string> FlagKeys = new(StringComparer.OrdinalIgnoreCase)
+        {
+            ["Maintenance"] = "maintenance", ["BlockDevice"] = "block_device", ["LicenseKey"] = "license_key",
+            ["DisclaimerOn"] = "disclaimer_age", ["HomePlayQrBlock"] = "home_play_qr_block"
+        };
 
-        internal readonly object Lock = new();
-        internal readonly Random Random = new();
+        readonly object _lock = new();
+        readonly Random _random = new();
         readonly bool _pairAll;
         readonly Dictionary<ByteString, Device> _devices = new();
+        readonly Dictionary<string, string> _flags = new();
+        string _rtp = "96";
+        readonly Timer _timer;
 
+        /// <summary>
+        /// With pairAll a new device is paired at once; otherwise it shows a PIN until Pair gets it.
+        /// </summary>
         public LocalGameServer(bool pairAll)
         {
             _pairAll = pairAll;
+            NewRound();
+            _timer = new Timer(_ => Tick(), null, TickTime, TickTime);
         }
 
         public Connection Connect(Action<PClientResponse> push) => new(this, push);
@@ -41,36 +56,67 @@ namespace SolreTec.Common.Internal.LocalServer
         /// </summary>
         public bool Pair(string pin)
         {
-            lock (Lock)
+            lock (_lock)
             {
                 var device = _devices.Values.FirstOrDefault(d => d.Pin == pin);
-                if (device == null)
-                    return false;
-                device.Pin = null;
-                return true;
+                if (device != null)
+                    device.Pin = null;
+                return device != null;
             }
         }
 
         /// <summary>
-        /// One line per device: token, PIN or paired, connected, balances.
+        /// Sets a flag by its model name (Maintenance, BlockDevice, LicenseKey, DisclaimerOn, HomePlayQrBlock, RTP)
+        /// or its key; a null value clears it. The fruit info goes to every fruit connection at once. False for an
+        /// unknown name.
         /// </summary>
-        public IEnumerable<string> Describe()
+        public bool SetFlag(string name, string value)
         {
-            lock (Lock)
-                return _devices.Values.Select(d =>
-                    $"{Convert.ToHexString(d.Token.Span)} {(d.Pin == null ? "paired" : "PIN " + d.Pin)} " +
-                    $"{(d.Connection == null ? "offline" : "online")} balances {string.Join(" ", d.Balances)}").ToList();
+            List<(Connection, PClientResponse)> pushes;
+            lock (_lock)
+            {
+                if (name.Equals("RTP", StringComparison.OrdinalIgnoreCase))
+                    _rtp = value ?? "";
+                else if (!FlagKeys.TryGetValue(name, out var key) && !FlagKeys.ContainsValue(key = name.ToLower()))
+                    return false;
+                else if (value == null)
+                    _flags.Remove(key);
+                else
+                    _flags[key] = value;
+                pushes = Subscribed(PModule.PGamesFruitSlot, _ => new PClientResponse
+                {
+                    InstantFruitSlot = new PInstantFruitSlotGameResponse { Status = PInstantFruitSlotsStatus.PInstantFruitSlotStatusOk, Info = FruitInfo() }
+                });
+            }
+            Send(pushes);
+            return true;
+        }
+
+        /// <summary>
+        /// The round, the flags and one line per device: token, PIN or paired, online, balances by seat.
+        /// </summary>
+        public string Describe()
+        {
+            lock (_lock)
+                return string.Join("\n", _devices.Values.Select(d => $"{Convert.ToHexString(d.Token.Span)} {(d.Pin == null ? "paired" : "PIN " + d.Pin)} " +
+                                                                         $"{(d.Connection == null ? "offline" : "online")} balances {string.Join(" ", d.Balances.Skip(1))}")
+                    .Prepend($"flags RTP={_rtp} {string.Join(" ", _flags.Select(f => $"{f.Key}={f.Value}"))}")
+                    .Prepend($"round {_state.Id} {_state.GameState} x{_state.Value / 100.0:0.00} history {string.Join(" ", _history)}"));
         }
 
         PClientResponse Handle(Connection connection, PClientRequest request)
         {
-            lock (Lock)
+            lock (_lock)
             {
                 var response = new PClientResponse { Trx = request.Trx };
                 if (request.Ping != null)
                     response.Ping = new PPing { Time = request.Ping.Time };
                 if (request.Token.IsEmpty)
-                    return Error(response, "No token");
+                {
+                    response.Status = PStatus.AnyErrors;
+                    response.StatusDescription = "No token";
+                    return response;
+                }
 
                 if (!_devices.TryGetValue(request.Token, out var device))
                     _devices[request.Token] = device = new Device(request.Token, _pairAll ? null : NewPin());
@@ -84,12 +130,22 @@ namespace SolreTec.Common.Internal.LocalServer
 
                 if (device.Pin != null)
                     response.Device = new PDevice { Pin = new PDevicePin { Pin = device.Pin } };
-                AddBalances(device, response);
+                if (request.Pilot != null)
+                    response.Pilot = HandlePilot(device, request.Pilot);
+                if (request.InstantFruitSlot != null)
+                    response.InstantFruitSlot = HandleFruit(device, request.InstantFruitSlot);
+                if (request.Double != null)
+                    response.Double = HandleDouble(device, request.Double);
+                for (var seat = 1; seat <= Seats; seat++)
+                    response.Balances.Add(new PBalance { Place = (uint)seat, Currency = Currency, Value = device.Balances[seat] });
                 return response;
             }
         }
 
-        PResult Subscribe(Connection connection, Device device, PConnection block)
+        /// <summary>
+        /// A device has one subscribed connection at a time; each subscribe adds the modules pushed to it.
+        /// </summary>
+        static PResult Subscribe(Connection connection, Device device, PConnection block)
         {
             if (device.Connection != null && device.Connection != connection)
                 return PResult.DuplicateConnection;
@@ -101,7 +157,7 @@ namespace SolreTec.Common.Internal.LocalServer
 
         void Close(Connection connection)
         {
-            lock (Lock)
+            lock (_lock)
                 if (connection.Device?.Connection == connection)
                     connection.Device.Connection = null;
         }
@@ -113,22 +169,18 @@ namespace SolreTec.Common.Internal.LocalServer
         {
             string pin;
             do
-                pin = Random.Next(100000, 1000000).ToString();
+                pin = _random.Next(100000, 1000000).ToString();
             while (_devices.Values.Any(d => d.Pin == pin));
             return pin;
         }
 
-        internal static void AddBalances(Device device, PClientResponse response)
-        {
-            for (var seat = 1; seat <= Seats; seat++)
-                response.Balances.Add(new PBalance { Place = (uint)seat, Currency = Currency, Value = device.Balances[seat] });
-        }
+        List<(Connection, PClientResponse)> Subscribed(PModule module, Func<Device, PClientResponse> response) =>
+            _devices.Values.Where(d => d.Connection?.Modules.Contains(module) == true).Select(d => (d.Connection, response(d))).ToList();
 
-        static PClientResponse Error(PClientResponse response, string description)
+        static void Send(List<(Connection Connection, PClientResponse Response)> pushes)
         {
-            response.Status = PStatus.AnyErrors;
-            response.StatusDescription = description;
-            return response;
+            foreach (var push in pushes)
+                push.Connection.Push(push.Response);
         }
 
         internal sealed class Device(ByteString token, string pin)
@@ -143,6 +195,12 @@ namespace SolreTec.Common.Internal.LocalServer
             /// </summary>
             public readonly ulong[] Balances = Enumerable.Repeat(StartBalance, Seats + 1).ToArray();
             public Connection Connection;
+            /// <summary>
+            /// The current pilot round's bets by seat.
+            /// </summary>
+            public readonly Dictionary<uint, PPilotBet> PilotBets = new();
+            public ulong FruitStateId = 1;
+            public PInstantFruitSlotState FruitPrev;
         }
 
         /// <summary>

@@ -4,8 +4,8 @@ using org.ElvoMex.Tools.Internal;
 namespace SolreTec.Common.Internal.LocalServer
 {
     /// <summary>
-    /// Stands in for the game server's connection in demo play: always connected, never dials; Disconnect only
-    /// raises Disconnected.
+    /// Stands in for the game server's connection in demo play: always connected, so Connect does nothing;
+    /// Disconnect only raises Disconnected.
     /// </summary>
     public class LocalTcpTransport : TcpTransport
     {
@@ -14,5 +14,9 @@ namespace SolreTec.Common.Internal.LocalServer
         }
 
         public override bool Connected => true;
+
+        public override void Connect()
+        {
+        }
     }
 }

@@ -32,7 +32,7 @@ namespace org.ElvoMex.Tools.Internal
         /// <summary>
         /// Does nothing while connected or connecting.
         /// </summary>
-        public void Connect()
+        public virtual void Connect()
         {
             TcpClient client;
             lock (_lock)
