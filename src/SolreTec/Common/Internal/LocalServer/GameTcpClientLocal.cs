@@ -32,25 +32,14 @@ namespace SolreTec.Common.Internal.LocalServer
         {
             while (_queue.TryDequeue(out var pending))
             {
-                PClientResponse response;
-                try
-                {
-                    response = _connection.Handle(pending.Request);
-                }
-                catch (Exception e)
-                {
-                    pending.Observer.OnError(e);
-                    continue;
-                }
-                pending.Observer.OnNext(response);
+                pending.Observer.OnNext(_connection.Handle(pending.Request));
                 pending.Observer.OnCompleted();
             }
         }
 
         public IObservable<PClientResponse> ObservableSend(PClientRequest request) => Observable.Create<PClientResponse>(observer =>
         {
-            request.Trx = request.Trx.CheckAndGetTrx();
-            _queue.Enqueue((request.Clone(), observer));
+            _queue.Enqueue((request, observer));
             return Disposable.Empty;
         });
     }
