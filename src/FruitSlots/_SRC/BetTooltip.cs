@@ -2,6 +2,7 @@ using TMPro;
 using UnityEngine;
 
 using org.ElvoMex.Core;
+using Translation = org.ElvoMex.Core.Translation;
 using SolreTec;
 using static org.ElvoMex.Tools.Constants;
 

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using FruitSlots._SRC.Data;
 using org.ElvoMex.Core;
-using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using ZalmeNo.Internal.Proto.QuadaNia;
 using TMPro;
 using UnityEngine;

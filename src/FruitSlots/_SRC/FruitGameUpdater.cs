@@ -1,3 +1,4 @@
+using System;
 using FruitSlots.InternalFruit;
 using org.ElvoMex.Tools.Debug;
 using SolreTec.Common;

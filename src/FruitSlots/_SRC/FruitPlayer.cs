@@ -2,7 +2,7 @@ using System;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Path;
 using org.ElvoMex.Tools;
-using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using SolreTec;
 using SolreTec.Common.Tools.Indexing;
 using TMPro;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using FruitSlots._SRC.Sectors;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using SolreTec;
 using UnityEngine;
 

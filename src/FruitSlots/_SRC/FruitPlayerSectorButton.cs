@@ -1,6 +1,6 @@
 using FruitSlots._SRC.Sectors;
 using org.ElvoMex.Core;
-using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using SolreTec;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Tools.Anims;
+using AnimCore = org.ElvoMex.Tools.Anims.AnimCore;
 using UnityEngine;
 using UnityEngine.UI;
 using CPath = org.ElvoMex.Core.Path.CPath;

@@ -87,7 +87,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
         /// <summary>
         /// True once at least mls milliseconds have passed since the last recorded scroll.
         /// </summary>
-        protected bool CheckAvailableInput(float mls)
+        protected bool CheckAvailableInput(float mls = 200f)
         {
             return DateTime.Now.Subtract(_lastInput).TotalMilliseconds >= mls;
         }

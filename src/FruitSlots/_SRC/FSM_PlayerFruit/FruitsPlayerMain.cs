@@ -10,7 +10,7 @@ using org.ElvoMex.Core.FiniteStateMachine;
 using org.ElvoMex.Tools;
 using UnityEngine;
 
-using SolreTec.CommonUtils;
+using static SolreTec.CommonUtils;
 using SolreTec.SingleGameCommon.Players;
 using FruitSlots._SRC.Managers;
 

@@ -66,7 +66,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			// once.
 			if (LastSelectSectorCache > 0)
 			{
-				SelectBySector(LastSelectSectorCache, CurrentSelectIndex, powerSelect: true);
+				SelectBySector(LastSelectSectorCache, CurrentSelectIndex, hard: true);
 				LastSelectSectorCache = 0;
 			}
 			else

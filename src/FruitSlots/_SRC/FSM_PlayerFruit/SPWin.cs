@@ -1,6 +1,7 @@
 using System.Linq;
 using UnityEngine;
 using FruitSlots._SRC.Data;
+using SolreTec.Common.Device;
 using ZalmeNo.Internal.Proto.QuadaNia;
 
 namespace FruitSlots._SRC.FSM_PlayerFruit
@@ -23,6 +24,8 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			// next Bet phase, or at once if the balance falls below the win.
 			AddOne(Change, 2.5f);
 			AddLoop(WaitBetState, 0.2f);
+			// The double button risks the win in the risk game.
+			Bind<ECustomInputCode, bool>("OnDeviceEvent", (key, value) => { if (key == ECustomInputCode.DoubleButton && !value) Parent.Change(ReadyHiloS.Name); });
 		}
 
 		private void PerformEnter()

@@ -13,9 +13,9 @@ namespace SolreTec.Common.Internal.LocalServer
     public partial class LocalGameServer
     {
         /// <summary>
-        /// The price of one bet on one symbol.
+        /// The price of one bet on one symbol: a hundredth of the start balance, so a seat can stake more than it has.
         /// </summary>
-        public const ulong BetCost = 100;
+        public const ulong BetCost = 1000;
         /// <summary>
         /// The wheel by the client's sector index (Reels.Initialize): symbols 0–7 (Cherry, Orange, Banana, Bell,
         /// Watermelon, Grapes, Triple, Bar), 8 lucky blue, 9 lucky purple. The server counts the other way round

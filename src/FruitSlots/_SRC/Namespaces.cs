@@ -1,0 +1,2 @@
+// Namespaces that the game's code imports although it uses no type from them.
+namespace FruitSlots._SRC.FSM_TicketGame { }
