@@ -248,7 +248,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			if(!ActiveSectors.Contains(FruitButtons.Play) || PlayerBets.Sum(b => b.Value) == 0) return;
 			Model.EventManager.Invoke("OnSoundManagerPlay", "btn_any");
 			
-			if(!CheckAvailableBalance((int)GetTotalBet(0), BalanceRealCode))
+			if(!CheckAvailableBalance((int)GetTotalBet(0), BalanceRealCode, changeToError: false))
 			{
 				// The selected sector is remembered so EnterThis can restore it after the balance
 				// error state returns here.
@@ -288,7 +288,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			Model.EventManager.Invoke("OnSoundManagerPlay", "btn_any");
 			// Only increases are checked against the balance; lowering a bet never leads to the
 			// error state.
-			if (add > 0 && !CheckAvailableBalance((int)GetTotalBet(add), BalanceRealCode))
+			if (add > 0 && !CheckAvailableBalance((int)GetTotalBet(add), BalanceRealCode, changeToError: false))
 			{
 				ResetLongPresses();
 				LastSelectSectorCache = SelectSector;
