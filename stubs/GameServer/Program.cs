@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using Google.Protobuf;
+using org.ElvoMex.Core.Internal;
 using org.ElvoMex.Tools.Internal;
 using SolreTec.Common.Internal.LocalServer;
 using ZalmeNo.Internal.Proto.QuadaNia;
@@ -55,7 +56,12 @@ void Serve(TcpClient client)
     try
     {
         for (byte[] payload; (payload = TcpFraming.Read(stream)) != null;)
-            Write(stream, connection.Handle(PClientRequest.Parser.ParseFrom(payload)));
+        {
+            var request = PClientRequest.Parser.ParseFrom(payload);
+            if (request.Ping == null)
+                Console.WriteLine($"{remote} {request.Module} token={request.Token.ToKeyString()} trx={request.Trx.ToKeyString()} macs={request.Auth?.MacAddresses.Count ?? 0}");
+            Write(stream, connection.Handle(request));
+        }
     }
     catch (Exception e)
     {

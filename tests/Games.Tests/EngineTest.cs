@@ -1,8 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using GameHost;
+using org.ElvoMex.Core;
+using org.ElvoMex.Core.Model;
 using UnityEngine;
 using Xunit;
 
@@ -10,17 +13,30 @@ using Xunit;
 
 namespace Games.Tests
 {
-    /// <summary>A clean engine with the host's scenes and the engine's folders in a new directory.</summary>
+    /// <summary>
+    /// A clean engine with the host's scenes, new models and emptied engine folders. The folders stay the
+    /// same for the whole run, as they do for the program (code keeps paths made from them).
+    /// </summary>
     public abstract class EngineTest : IDisposable
     {
-        protected readonly string Dir = Directory.CreateTempSubdirectory("games-test").FullName;
+        protected static readonly string Dir = Directory.CreateTempSubdirectory("games-test").FullName;
 
         protected EngineTest()
         {
             Application.dataPath = Path.Combine(Dir, "Game_Data");
             Application.persistentDataPath = Path.Combine(Dir, "persistent");
+            if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
+            Directory.CreateDirectory(Application.persistentDataPath);
             EngineLoop.Reset();
+            Settings.Model = new SimpleModel();
+            Settings.GlobalModel = new SimpleModel();
             Scenes.RegisterAll();
+            TMPro.TMP_Text.TextSet += OnText;
+        }
+
+        private void OnText(TMPro.TMP_Text label, string text)
+        {
+            lock (Texts) Texts.Add(text);
         }
 
         /// <summary>Runs frames covering the given engine time.</summary>
@@ -29,10 +45,14 @@ namespace Games.Tests
             for (float t = 0; t < seconds; t += dt) EngineLoop.RunFrame(dt);
         }
 
-        /// <summary>Runs frames until the condition holds; real time passes too, for work off the frame thread.</summary>
-        protected static void RunUntil(Func<bool> done, float dt = 0.05f, int maxFrames = 2000)
+        /// <summary>
+        /// Runs frames until the condition holds, with real time passing too for the work off the frame
+        /// thread; fails after the cap.
+        /// </summary>
+        protected static void RunUntil(Func<bool> done, int seconds = 60, float dt = 0.05f)
         {
-            for (var i = 0; i < maxFrames && !done(); i++)
+            var end = DateTime.Now.AddSeconds(seconds);
+            while (!done() && DateTime.Now < end)
             {
                 EngineLoop.RunFrame(dt);
                 System.Threading.Thread.Sleep(5);
@@ -41,10 +61,13 @@ namespace Games.Tests
             Assert.True(done());
         }
 
+        /// <summary>Every text set on a text component since the test began.</summary>
+        protected readonly List<string> Texts = new();
+
         public virtual void Dispose()
         {
+            TMPro.TMP_Text.TextSet -= OnText;
             EngineLoop.Reset();
-            try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
     }
 
@@ -79,8 +102,12 @@ namespace Games.Tests
 
         public void Type(string line) => Process.StandardInput.WriteLine(line);
 
+        private bool _disposed;
+
         public void Dispose()
         {
+            if (_disposed) return;
+            _disposed = true;
             if (!Process.HasExited) Process.Kill(true);
             Process.Dispose();
         }

@@ -27,6 +27,7 @@ namespace SolreTec.Common.Internal.Client {
             if (!string.IsNullOrEmpty(oldRtp) && !string.IsNullOrEmpty(rtp) && oldRtp != rtp) {
                 Settings.Invoke("OnPilotEvent", new PPilotEvent() {Restart = new PPilotEventRestart()});
             }
+            Settings.Model.Set("RTP", rtp);
             Settings.Model.Set("ValueFormat", valueFormat);
             GameUtils.UpdateLang(lang);
         }
