@@ -74,3 +74,6 @@ class Network
     public string BSSID { get; set; }
     public bool Wps { get; set; }
 }
+
+/// <summary>Kept internal, so the projects that reference this one see their own Program.</summary>
+internal partial class Program;

@@ -22,8 +22,8 @@ namespace Games.Tests
         /// <summary>A typed line, then Return, as the host feeds them.</summary>
         private static void Enter(string line)
         {
-            GameHost.Program.Input(line);
-            GameHost.Program.Input("key Return");
+            Program.Input(line);
+            Program.Input("key Return");
         }
 
         [Fact]

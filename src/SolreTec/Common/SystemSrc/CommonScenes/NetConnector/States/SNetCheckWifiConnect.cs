@@ -23,6 +23,7 @@ namespace SolreTec.Common.SystemSrc.CommonScenes.NetConnector.States
         private void Enter()
         {
             _tries = 0;
+            _busy = false;
             Show("app.net.checking");
             Api.GetCurrentConnection().Subscribe(con =>
             {
@@ -36,10 +37,10 @@ namespace SolreTec.Common.SystemSrc.CommonScenes.NetConnector.States
             _busy = true;
             Api.CheckConnection().Subscribe(res =>
             {
-                _busy = false;
                 if (!Active) return;
                 if (IsSuccess(res)) GoToLauncher();
                 else if (++_tries >= MaxTries) Api.Disconnect().Subscribe(_ => Fail(), _ => Fail());
+                else _busy = false;
             }, err => _busy = false);
         }
 
