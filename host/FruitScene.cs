@@ -46,7 +46,8 @@ namespace GameHost
                          ("Time", 0.3f), ("WinTime", 1f), ("HighlightIdleTime", 2.5f), ("IconScale", FruitCurve(0, 1, 0.5f, 1.2f, 1, 1)),
                          ("WinIconScale", FruitCurve(0, 1, 0.5f, 1.3f, 1, 1)), ("HighlightGlowEffect", FruitCurve(0, 0, 0.5f, 1, 1, 0)),
                          ("HighlightIdleGlowEffect", FruitCurve(0, 0, 1, 1, 2, 0)), ("ShineLocation", FruitCurve(0, 0, 1, 1)),
-                         ("ShineColor", new Gradient()), ("DefaultSectorColor", Color.white), ("HighlightSectorColor", Color.red)
+                         ("ShineColor", new Gradient()), ("DefaultSectorColor", Color.white), ("HighlightSectorColor", Color.red),
+                         ("NormalFrame", new Sprite { name = "NormalFrame" }), ("WinFrame", new Sprite { name = "WinFrame" })
                      })
                 sectorConfig.Set($"<{field}>k__BackingField", value);
             var reelsConfig = new ReelsConfig { iconSprites = Enum.GetValues<EFruitsType>().Select(_ => new Sprite()).ToArray() };

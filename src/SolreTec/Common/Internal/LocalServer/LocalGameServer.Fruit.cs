@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using ZalmeNo.Internal.Proto.QuadaNia;
@@ -28,7 +29,14 @@ namespace SolreTec.Common.Internal.LocalServer
         /// </summary>
         static readonly int[] Pays = { 9, 6, 9, 3, 9, 6, 9, 6 };
 
+        /// <summary>
+        /// Draws taken before random ones, in order: a spin's stop sector, a double's coin (1 wins). Tests queue them.
+        /// </summary>
+        public readonly ConcurrentQueue<int> Draws = new();
+
         static int SymbolAt(int sector) => Wheel[Wheel.Length - 1 - sector];
+
+        int Draw(int count) => Draws.TryDequeue(out var draw) ? draw : _random.Next(count);
 
         PInstantFruitSlotInfo FruitInfo() => new()
         {
@@ -65,7 +73,7 @@ namespace SolreTec.Common.Internal.LocalServer
         /// </summary>
         void Spin(Device device, IEnumerable<PInstantFruitSlotBet> bets)
         {
-            var stop = _random.Next(Wheel.Length);
+            var stop = Draw(Wheel.Length);
             var sectors = new List<uint> { (uint)stop };
             if (SymbolAt(stop) >= LuckyBlue)
                 sectors.AddRange(Enumerable.Range(0, Wheel.Length).Where(s => SymbolAt(s) < LuckyBlue).OrderBy(_ => _random.Next())
@@ -104,7 +112,7 @@ namespace SolreTec.Common.Internal.LocalServer
                 : PDoubleGameStatus.Ok;
             if (status != PDoubleGameStatus.Ok)
                 return new PDoubleGameResponse { Status = status, StatusDescription = status.ToString() };
-            var result = new PDoubleGameBet { PlaceId = bet.PlaceId, Bet = bet.Bet, Win = _random.Next(2) == 0 ? 0 : bet.Bet * 2 };
+            var result = new PDoubleGameBet { PlaceId = bet.PlaceId, Bet = bet.Bet, Win = Draw(2) == 0 ? 0 : bet.Bet * 2 };
             device.Balances[bet.PlaceId] = device.Balances[bet.PlaceId] - bet.Bet + result.Win;
             return new PDoubleGameResponse { Status = PDoubleGameStatus.Ok, Bet = result };
         }
