@@ -33,6 +33,7 @@ namespace FruitSlots._SRC
 			// sharing it.
 			_material = new Material(_bgGlow.material);
 			_bgGlow.material = _material;
+			_targetScale = icon.transform.localScale;
 		}
 
 		/// <summary>
