@@ -25,6 +25,7 @@ namespace GameHost
         {
             Application.dataPath = Path.Combine(Environment.CurrentDirectory, "Game_Data");
             Application.persistentDataPath = Path.Combine(Environment.CurrentDirectory, "persistent");
+            KeepPlayerLog();
             CommandLineArgs.RepackCommandArgs();
             Scenes.SingleInstance = true;
             Scenes.Demo = CommandLineArgs.GetFlagBool("demo");
@@ -33,7 +34,7 @@ namespace GameHost
             foreach (var key in new[] { "SystemMessage", "DisconnectMessage", "UpdaterMessage" })
                 Settings.GlobalModel.EventManager.Bind<object>(Constants.OnChanged(key), text => Console.WriteLine($"[screen] {key} = {text}"));
             Scenes.RegisterAll();
-            SceneManager.LoadScene(Scenes.First);
+            SceneManager.LoadScene(CommandLineArgs.GetFlagString("scene") ?? Scenes.First);
 
             new Thread(ReadLines) { IsBackground = true }.Start();
             var clock = Stopwatch.StartNew();
@@ -49,6 +50,40 @@ namespace GameHost
             }
 
             EngineLoop.Shutdown();
+        }
+
+        /// <summary>
+        /// As the engine does: the output goes to Player.log too, and the last run's log becomes Player-prev.log.
+        /// </summary>
+        private static void KeepPlayerLog()
+        {
+            var log = Path.Combine(Application.persistentDataPath, "Player.log");
+            if (File.Exists(log)) File.Move(log, Path.Combine(Application.persistentDataPath, "Player-prev.log"), true);
+            var file = new StreamWriter(log) { AutoFlush = true };
+            Console.SetOut(new Tee(Console.Out, file));
+        }
+
+        private sealed class Tee(TextWriter console, TextWriter file) : TextWriter
+        {
+            public override System.Text.Encoding Encoding => console.Encoding;
+
+            public override void Write(char value)
+            {
+                lock (file)
+                {
+                    console.Write(value);
+                    file.Write(value);
+                }
+            }
+
+            public override void Write(string value)
+            {
+                lock (file)
+                {
+                    console.Write(value);
+                    file.Write(value);
+                }
+            }
         }
 
         private static void ReadLines()

@@ -58,7 +58,8 @@ namespace GameHost
 
         private static void BuildLauncherPin()
         {
-            if (_startup == null)
+            var first = _startup == null;
+            if (first)
             {
                 _startup = new GameObject("Startup");
                 _startup.AddComponent<DontDestroyOnLoad>();
@@ -72,6 +73,7 @@ namespace GameHost
             }
 
             new GameObject("LauncherMain").AddComponent<LauncherMain>();
+            AddUpdaters(first);
         }
 
         /// <summary>The game's scene: the object of the current game type, switched by SystemScenesInitializer.</summary>

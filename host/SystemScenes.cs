@@ -20,7 +20,6 @@ namespace GameHost
     {
         static partial void RegisterSystem()
         {
-            SceneManager.Register(First, BuildLauncherPinWithUpdaters);
             // The downloaded update is installed by the launcher: restart it and quit.
             SceneManager.Register("Update", () => new GameObject("Relauncher").AddComponent<Relauncher>());
             SceneManager.Register("NetConnector", () =>
@@ -46,13 +45,11 @@ namespace GameHost
         }
 
         /// <summary>
-        /// The first scene also holds the client updater (a kept singleton, so a reload makes no second one) and, once,
-        /// the log archive, the launcher swap, the update message reader and the system message canvas.
+        /// The first scene's updaters: the client updater (a kept singleton, so a reload makes no second one)
+        /// and, once, the log archive, the launcher swap, the update message reader and the system message canvas.
         /// </summary>
-        private static void BuildLauncherPinWithUpdaters()
+        private static void AddUpdaters(bool first)
         {
-            var first = _startup == null;
-            BuildLauncherPin();
             new GameObject("ClientUpdater").AddComponent<ClientUpdater>();
             if (!first) return;
             var services = new GameObject("SystemServices");

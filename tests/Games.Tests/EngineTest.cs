@@ -14,8 +14,9 @@ using Xunit;
 namespace Games.Tests
 {
     /// <summary>
-    /// A clean engine with the host's scenes, new models and emptied engine folders. The folders stay the
-    /// same for the whole run, as they do for the program (code keeps paths made from them).
+    /// A clean engine with the host's scenes, new models and an emptied test folder (the launcher and the
+    /// screen settings two folders above the data folder). The folders stay the same for the whole run,
+    /// as they do for the program (code keeps paths made from them).
     /// </summary>
     public abstract class EngineTest : IDisposable
     {
@@ -23,10 +24,10 @@ namespace Games.Tests
 
         protected EngineTest()
         {
-            Application.dataPath = Path.Combine(Dir, "Game_Data");
+            foreach (var file in Directory.GetFiles(Dir)) File.Delete(file);
+            foreach (var folder in Directory.GetDirectories(Dir)) Directory.Delete(folder, true);
+            Application.dataPath = Path.Combine(Dir, "app", "Game_Data");
             Application.persistentDataPath = Path.Combine(Dir, "persistent");
-            if (Directory.Exists(Application.persistentDataPath)) Directory.Delete(Application.persistentDataPath, true);
-            Directory.CreateDirectory(Application.persistentDataPath);
             EngineLoop.Reset();
             Settings.Model = new SimpleModel();
             Settings.GlobalModel = new SimpleModel();

@@ -21,7 +21,6 @@ namespace Games.Tests
 {
     public class SystemToolsTests : EngineTest
     {
-        public SystemToolsTests() => Application.dataPath = Path.Combine(Dir, "game", "Game_Data");
 
         [Fact]
         public void TheFirstSceneArchivesThePreviousLogAndKeepsTwentyArchives()

@@ -68,7 +68,6 @@ namespace Games.Tests
         public UpdaterTests()
         {
             _server = new FileServer(Dir);
-            Application.dataPath = Path.Combine(Dir, "game", "Game_Data");
             Settings.GlobalModel.Set("ClientUpdateIsComplete", false);
         }
 
@@ -97,11 +96,11 @@ namespace Games.Tests
             _server.Put("update/message/release.txt", "Maintenance at 22:00"u8.ToArray());
 
             SceneManager.LoadScene(Scenes.First);
-            RunUntil(() => Complete, 0.5f);
+            RunUntil(() => Complete, dt: 0.5f);
 
             Assert.Equal(_update, File.ReadAllBytes(target));
             Assert.Single(_server.Requests("/files/game-1.0.1.zip").Where(l => l.Contains("\"HEAD ")));
-            RunUntil(() => Settings.GlobalModel.GetString("UpdaterMessage") == "Maintenance at 22:00", 0.5f);
+            RunUntil(() => Settings.GlobalModel.GetString("UpdaterMessage") == "Maintenance at 22:00", dt: 0.5f);
         }
 
         [Fact]
@@ -112,7 +111,7 @@ namespace Games.Tests
             File.WriteAllBytes(target + ".bak", _update[..100_000]);
 
             SceneManager.LoadScene(Scenes.First);
-            RunUntil(() => Complete, 0.5f);
+            RunUntil(() => Complete, dt: 0.5f);
 
             Assert.Equal(_update, File.ReadAllBytes(target));
             Assert.Contains(_server.Requests("/files/game-1.0.1.zip"), l => l.Contains("\"GET ") && l.Contains("\" 206 "));
@@ -124,7 +123,7 @@ namespace Games.Tests
             var target = Publish(new string('0', 32));
 
             SceneManager.LoadScene(Scenes.First);
-            RunUntil(() => _server.Requests(_json).Length >= 2, 0.5f);
+            RunUntil(() => _server.Requests(_json).Length >= 2, dt: 0.5f);
 
             Assert.False(Complete);
             Assert.False(File.Exists(target));
@@ -135,12 +134,12 @@ namespace Games.Tests
         public void ANewLauncherBesideTheGameReplacesTheOldOne()
         {
             var launcher = Path.Combine(Dir, Cfg.GameCfg.LauncherName + ".exe");
-            var update = Path.Combine(Dir, "game", Cfg.GameCfg.LauncherName + "Win.update");
+            var update = Path.Combine(Dir, "app", Cfg.GameCfg.LauncherName + "Win.update");
             File.WriteAllText(launcher, "old");
             File.WriteAllText(update, "new");
 
             SceneManager.LoadScene(Scenes.First);
-            RunUntil(() => !File.Exists(update), 0.5f);
+            RunUntil(() => !File.Exists(update), dt: 0.5f);
 
             Assert.Equal("new", File.ReadAllText(launcher));
         }
