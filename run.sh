@@ -6,12 +6,11 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build -v q -nologo Games.sln >/dev/null
-stubs/dns.sh
+stubs/setup.sh
 mkdir -p run && cd run
 rm -f host.in server.in && mkfifo host.in server.in
 mkdir -p updates/www
 printf 'pid %s/updates/nginx.pid; error_log stderr crit; events {} http { access_log off; server { listen 127.0.0.1:8080; root %s/updates/www; } }' "$PWD" "$PWD" > updates/nginx.conf
-command -v nginx >/dev/null || { apt-get update -qq && apt-get install -y -qq nginx >/dev/null; }
 nginx -p "$PWD/updates" -c "$PWD/updates/nginx.conf"
 trap 'kill $(jobs -p) $(cat updates/nginx.pid) 2>/dev/null; rm -f host.in server.in' EXIT
 ../stubs/WiFi/bin/Debug/net10.0/WiFi ../stubs/WiFi/networks.json >/dev/null &
