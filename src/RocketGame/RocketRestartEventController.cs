@@ -2,7 +2,6 @@ using System;
 using SolreTec.Common;
 using SolreTec.Common.GameComponents;
 using SolreTec.Common.Internal.Client;
-using SolreTec.Common.Settings;
 using ZalmeNo.Internal.Proto.QuadaNia;
 using Path = org.ElvoMex.Core.Path;
 
@@ -23,7 +22,7 @@ namespace RocketGame
             if (ev.Restart != null)
             {
                 org.ElvoMex.Core.Settings.Fsm.Invoke(GameFsmEventParams.OnRestartEvent);
-                Path = Path.CPath.Create().Action(() =>
+                Path = org.ElvoMex.Core.Path.CPath.Create().Action(() =>
                 {
                     Log.Error($"RestartEventController.OnPilotEvent: Restarting scene");
                     ChangeScene();

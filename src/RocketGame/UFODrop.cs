@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using Model = SolreTec.Common.Settings.Model;
 using EasingPath = org.ElvoMex.Core.Path.EasingPath;
 using Path = org.ElvoMex.Core.Path;
 
@@ -130,7 +129,7 @@ namespace RocketGame
             {
                 Path = EasingPath.EasingLinear(
                         //In and remove
-                        EasingPath.EasingCubicEaseIn(EasingPath.EasingCubicEaseOut(EasingPath.EasingLinear(Path.CPath.Create(), InTime, 0, 1,
+                        EasingPath.EasingCubicEaseIn(EasingPath.EasingCubicEaseOut(EasingPath.EasingLinear(org.ElvoMex.Core.Path.CPath.Create(), InTime, 0, 1,
                             t =>
                             {
                                 mainTr.localScale = new Vector3(t, t, t);
@@ -159,7 +158,7 @@ namespace RocketGame
             }
             else
             {
-                Path = EasingPath.EasingLinear(Path.CPath.Create(), InTime, 0, 1,
+                Path = EasingPath.EasingLinear(org.ElvoMex.Core.Path.CPath.Create(), InTime, 0, 1,
                     t =>
                     {
                         mainTr.localScale = new Vector3(t, t, t);

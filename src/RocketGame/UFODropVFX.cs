@@ -27,7 +27,7 @@ namespace RocketGame
             _anima.Play();
             _valueText.text = value;
             _player = player;
-            Path = Path.CPath.Create()
+            Path = org.ElvoMex.Core.Path.CPath.Create()
                 .Wait(_lifetime * _ratePlayAudioBalance)
                 .Action(() => Settings.Model.EventManager.Invoke(DEventManager.OnSoundManagerPlay, "ufo_balance"))
                 .Wait(_lifetime * (1-_ratePlayAudioBalance))

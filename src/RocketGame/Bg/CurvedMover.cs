@@ -1,6 +1,5 @@
 using System;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings.Model;
 using org.ElvoMex.Tools.Anims;
 using UnityEngine;
 using UnityEngine.Serialization;
@@ -106,7 +105,7 @@ namespace RocketGame.Bg
                         transform.localScale =
                             Vector2.Lerp(_defaultScale, _defaultScale * _targetScaleOffset, t);
                     })).
-                Action(() => { EventManager.Invoke(_callbackName ?? ""); });
+                Action(() => { org.ElvoMex.Core.Settings.Model.EventManager.Invoke(_callbackName ?? ""); });
         }
     }
 }

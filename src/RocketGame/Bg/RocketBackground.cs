@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings.Model;
 using org.ElvoMex.Tools.Anims;
 using RocketGame.UI.State;
 using ZalmeNo.Internal.Proto.QuadaNia;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings.Model;
 using org.ElvoMex.Tools.Anims;
 using RocketGame.UI;
 using RocketGame.UI.State;

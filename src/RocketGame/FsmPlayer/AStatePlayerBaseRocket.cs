@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Games.Common;
-using org.ElvoMex.Core.Settings.Model;
 using org.ElvoMex.Core.Utils;
 using SolreTec.Common.SimpleRocket;
 using ZalmeNo.Internal.Proto.QuadaNia;

@@ -2,7 +2,6 @@ using System;
 using org.ElvoMex.Core;
 using org.ElvoMex.Tools.Anims.AnimCore;
 using SolreTec.Common.GameComponents.GameEvent.Popup;
-using SolreTec.Common.Settings;
 using UnityEngine;
 using UnityEngine.UI;
 using EasingPath = org.ElvoMex.Core.Path.EasingPath;
@@ -27,7 +26,7 @@ namespace RocketGame.Popup
             alphaEffect.alpha = 1;
             Model.EventManager.Invoke(DEventManager.OnSoundManagerPlay, "jackpot");
 
-            Path = Path.CPath.Create().Wait(timeAnim)
+            Path = org.ElvoMex.Core.Path.CPath.Create().Wait(timeAnim)
                 .Action(() =>
                 {
                     closeAnim.Play();

@@ -5,7 +5,6 @@ using ZalmeNo.Internal.Proto.QuadaNia;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Extensions;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings.Model;
 using org.ElvoMex.Tools.Anims.AnimCore;
 using UnityEngine;
 

@@ -6,7 +6,6 @@ using ZalmeNo.Internal.Proto.QuadaNia;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.Extensions;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings.Model;
 using UnityEngine;
 
 namespace RocketGame.Preparing {

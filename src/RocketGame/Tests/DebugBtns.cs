@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using org.ElvoMex.Core;
-using org.ElvoMex.Core.Settings.Model;
 using SolreTec.Common.Device;
 using System;
 using UnityEngine.EventSystems;
@@ -58,7 +57,7 @@ namespace RocketGame.Tests {
         private void SendClickEvent(int btn, bool down) {
             Log.Debug($"DEBUG click {btn}, {down}");
             // The event name carries the player index, e.g. Index 2 raises "OnP2DeviceBtn".
-            EventManager.Invoke($"OnP{Index}DeviceBtn", (ECustomInputCode) btn, down);
+            Settings.Model.EventManager.Invoke($"OnP{Index}DeviceBtn", (ECustomInputCode) btn, down);
         }
     }
 }

@@ -1,6 +1,6 @@
 using SolreTec.Common.Tools.Indexing;
 using org.ElvoMex.Core;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using UnityEngine;
 
 namespace RocketGame.UI.Players

@@ -12,7 +12,7 @@ using org.ElvoMex.Tools.Anims.AnimCore;
 using SolreTec.Common.GameComponents.GameEvent.Popup;
 using SolreTec.Common.GameComponents.GameEvent;
 using org.ElvoMex.Core.Path;
-using org.ElvoMex.Core.Settings;
+using static org.ElvoMex.Core.Settings;
 using System;
 using SolreTec;
 using org.ElvoMex.Core.Translation;

@@ -1,4 +1,5 @@
 using org.ElvoMex.Core;
+using org.ElvoMex.Core.Path;
 using org.ElvoMex.Tools;
 using org.ElvoMex.Tools.Anims;
 using org.ElvoMex.Tools.Anims.Core;

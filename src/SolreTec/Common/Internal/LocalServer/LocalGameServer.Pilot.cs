@@ -113,7 +113,7 @@ namespace SolreTec.Common.Internal.LocalServer
             {
                 _bots.Select(b => b.Bot.Clone()),
                 _devices.Values.SelectMany(d => d.PilotBets.Values.Select(b => new PPilotBot
-                    { Token = d.Token, Name = $"{Convert.ToHexString(d.Token.Span)[..4]}-{b.Place}", Win = b.Win }))
+                    { Token = d.Token, Name = $"{Convert.ToHexStringLower(d.Token.Span)[..4]}-{b.Place}", Win = b.Win, Id = b.Id }))
             }
         };
 
@@ -133,7 +133,11 @@ namespace SolreTec.Common.Internal.LocalServer
             else if (bet != null)
                 response.Bet = bet.Clone();
             if (request.Info != null)
-                response.Info = new PPilotInfo { Bets = { PilotBets }, BetDefault = PilotBets[0], TickTime = (ulong)TickTime.TotalMilliseconds };
+                response.Info = new PPilotInfo
+                {
+                    Bets = { PilotBets }, BetDefault = PilotBets[0], TickTime = (ulong)TickTime.TotalMilliseconds,
+                    StateName = _rtp, ValueFormat = "{0:point:}", Language = "en"
+                };
             if (request.Ping != null)
                 response.Ping = new PPilotPing { Time = request.Ping.Time };
             return response;

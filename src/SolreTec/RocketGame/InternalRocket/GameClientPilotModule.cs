@@ -1,0 +1,43 @@
+using System.Linq;
+using org.ElvoMex.Core;
+using SolreTec.Common.Internal.Client;
+using ZalmeNo.Internal.Proto.QuadaNia;
+
+namespace SolreTec.RocketGame.InternalRocket
+{
+    public class GameClientPilotModule : AGameClientModule
+    {
+        /// <summary>
+        /// Copies the pilot info, the round ("State", after this device's bets "PilotPlayerBets") and
+        /// the pilot events into the shared model; replies for other modules are ignored. The RTP is
+        /// kept in the model after UpdateInfo, so a later change asks for a restart.
+        /// </summary>
+        public override void OnResponseHandler(PClientResponse res)
+        {
+            base.OnResponseHandler(res);
+            var pilot = res.Pilot;
+            if (pilot == null)
+            {
+                return;
+            }
+
+            if (pilot.Info != null)
+            {
+                UpdateInfo(pilot.Info.StateName, pilot.Info.ValueFormat, pilot.Info.Language);
+                Settings.Model.Set("RTP", pilot.Info.StateName);
+                UpdateJackpot(pilot.Info.Jackpots.ToList());
+            }
+
+            if (pilot.State != null)
+            {
+                Settings.Model.Set("PilotPlayerBets", pilot.Bets.ToList());
+                Settings.Model.Set("State", pilot.State);
+            }
+
+            if (pilot.Event != null)
+            {
+                Settings.Invoke("OnPilotEvent", pilot.Event);
+            }
+        }
+    }
+}
