@@ -23,7 +23,7 @@ namespace Games.Tests
     /// <summary>The game scene as the host builds it for the Rocket game, against the demo server with short phases.</summary>
     public abstract class RocketScene : EngineTest
     {
-        protected const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
+        internal const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static;
         protected static LocalGameServer Server => (LocalGameServer)typeof(GameTcpClientLocal).GetField("Server", Private)!.GetValue(null);
         private readonly StringWriter _errors = new();
         private readonly TextWriter _stderr = Console.Error;
