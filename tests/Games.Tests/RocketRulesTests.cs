@@ -23,31 +23,31 @@ namespace Games.Tests
             NextRound(250);
             SetBalance(1, 50);
             SeatFsm(1).Change("BetWait");
-            Wait(() => Seat(1) == "Error");
+            RunUntil(() => Seat(1) == "Error");
             Assert.Equal("Insufficient balance", Settings.Model.GetString("P1Error"));
             SetBalance(1, LocalGameServer.StartBalance);
             Settings.Model.Set("P2Bet", 123);
             SeatFsm(2).Change("BetWait");
-            Wait(() => Seat(2) == "Wait");
+            RunUntil(() => Seat(2) == "Wait");
             Press("3 first");
-            Wait(() => Seat(3) == "Bet");
+            RunUntil(() => Seat(3) == "Bet");
 
-            Wait(() => Main == "Play");
+            RunUntil(() => Main == "Play");
             SeatFsm(3).Change("BetWait");
-            Wait(() => Seat(3) == "Bet");
+            RunUntil(() => Seat(3) == "Bet");
             SeatFsm(3).Change("BetCancel");
-            Wait(() => Seat(3) == "Play");
+            RunUntil(() => Seat(3) == "Play");
             Settings.Model.Set("P4PilotBet", new PPilotBet { Id = State.Id - 1, Place = 4 });
             SeatFsm(4).Change("TakeWait");
-            Wait(() => Seat(4) == "Lose");
+            RunUntil(() => Seat(4) == "Lose");
 
             NextRound(250);
             Press("1 first");
-            Wait(() => Seat(1) == "Bet");
+            RunUntil(() => Seat(1) == "Bet");
             SeatFsm(1).Change("TakeWait");
             Run(1);
             Assert.Equal("TakeWait", Seat(1));
-            Wait(() => Seat(1) == "Ready");
+            RunUntil(() => Seat(1) == "Ready");
             NoExceptions();
         }
     }

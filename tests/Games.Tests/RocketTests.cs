@@ -10,7 +10,6 @@ using Device;
 using GameHost;
 using org.ElvoMex.Core;
 using org.ElvoMex.Core.FiniteStateMachine;
-using org.ElvoMex.Core.Model;
 using SolreTec.Common.Internal.LocalServer;
 using TMPro;
 using UnityEngine;
@@ -30,7 +29,7 @@ namespace Games.Tests
 
         protected RocketScene()
         {
-            (Settings.GlobalModel, Settings.Model, Settings.Fsm) = (new SimpleModel(), new SimpleModel(), null);
+            Settings.Fsm = null;
             (Server.BetTime, Server.WinTime) = (TimeSpan.FromSeconds(6), TimeSpan.FromSeconds(1));
             Crash(300);
             Console.SetError(_errors);
@@ -58,14 +57,11 @@ namespace Games.Tests
         protected static long Balance(int seat) => Settings.Model.GetLong($"P{seat}Balance");
         protected static PPilotBet Bet(int seat) => Settings.Model.Get<PPilotBet>($"P{seat}PilotBet");
 
-        /// <summary>Frames for up to about a minute, the demo server's rounds running in real time.</summary>
-        protected static void Wait(Func<bool> done) => RunUntil(done, maxFrames: 8000);
-
         /// <summary>Waits for the start of the next bet phase, and sets where its flight crashes.</summary>
         protected static void NextRound(ulong crash)
         {
-            Wait(() => Main == "Lose");
-            Wait(() => Main == "Ready");
+            RunUntil(() => Main == "Lose");
+            RunUntil(() => Main == "Ready");
             Crash(crash);
         }
 
@@ -100,19 +96,19 @@ namespace Games.Tests
             var states = new List<(string Name, float At)>();
             EngineLoop.Updated += () => { if (Main != states.LastOrDefault().Name) states.Add((Main, Time.time)); };
             NextRound(150);
-            Wait(() => Main == "Lose");
-            Wait(() => Main == "Ready");
+            RunUntil(() => Main == "Lose");
+            RunUntil(() => Main == "Ready");
 
             Assert.Equal(new[] { "Init", "Ready" }, states.Take(2).Select(s => s.Name));
             Assert.True(states[1].At - states[0].At >= 3);
             Assert.Contains("Ready,Play,Lose,Ready", string.Join(",", states.Select(s => s.Name)));
             Assert.Equal(new[] { 100, 200, 500, 1000, 2000, 5000 }, Settings.Model.Get<int[]>("BetArray"));
-            Wait(() => Settings.Model.GetList<long>("History")?.FirstOrDefault() == 150);
+            RunUntil(() => Settings.Model.GetList<long>("History")?.FirstOrDefault() == 150);
             Assert.NotEmpty(Settings.Model.GetList<PPilotBot>("Bots"));
 
             var model = Settings.Model;
             Server.SetFlag("RTP", "90");
-            Wait(() => Settings.Model != model && Main == "Init");
+            RunUntil(() => Settings.Model != model && Main == "Init");
             Assert.Equal(SolreTec.CommonUtils.SceneSelectGameLoad, SceneManager.GetActiveScene().name);
             NoExceptions();
         }
@@ -128,33 +124,33 @@ namespace Games.Tests
             Assert.Equal(100, Settings.Model.GetInt("P1Bet"));
             Press("1 up");
             Press("1 first");
-            Wait(() => Seat(1) == "Bet" && Balance(1) == b1 - 200);
+            RunUntil(() => Seat(1) == "Bet" && Balance(1) == b1 - 200);
             Press("2 first");
-            Wait(() => Seat(2) == "Bet" && Balance(2) == b2 - 100);
+            RunUntil(() => Seat(2) == "Bet" && Balance(2) == b2 - 100);
             Press("2 first");
-            Wait(() => Seat(2) == "Ready" && Balance(2) == b2);
+            RunUntil(() => Seat(2) == "Ready" && Balance(2) == b2);
             Press("3 first");
-            Wait(() => Seat(3) == "Bet");
+            RunUntil(() => Seat(3) == "Bet");
 
-            Wait(() => Main == "Play" && State.Value >= 110);
+            RunUntil(() => Main == "Play" && State.Value >= 110);
             Press("1 first");
-            Wait(() => Seat(1) == "Take");
+            RunUntil(() => Seat(1) == "Take");
             Assert.True(Bet(1).Kf >= 110);
             Assert.Equal(200 * Bet(1).Kf / 100, Bet(1).Win);
-            Wait(() => Balance(1) == b1 - 200 + (long)Bet(1).Win);
-            Wait(() => Main == "Lose");
+            RunUntil(() => Balance(1) == b1 - 200 + (long)Bet(1).Win);
+            RunUntil(() => Main == "Lose");
             Assert.Equal("Lose", Seat(3));
             Assert.Equal(b3 - 100, Balance(3));
 
-            Wait(() => Main == "Ready" && Seat(1) == "Ready" && Seat(3) == "Ready");
+            RunUntil(() => Main == "Ready" && Seat(1) == "Ready" && Seat(3) == "Ready");
             SetBalance(4, 150);
-            Wait(() => Balance(4) == 150);
+            RunUntil(() => Balance(4) == 150);
             Press("4 second");
             Press("4 first");
             Assert.Equal("Error", Seat(4));
             Assert.Equal("Insufficient balance", Settings.Model.GetString("P4Error"));
             Assert.Equal(100, Settings.Model.GetInt("P4Bet"));
-            Wait(() => Seat(4) == "Ready");
+            RunUntil(() => Seat(4) == "Ready");
             NoExceptions();
         }
 
@@ -171,11 +167,11 @@ namespace Games.Tests
                 Settings.Model.EventManager.Bind("OnBackgroundDirectionChanged", () => moved++);
                 Settings.Model.EventManager.Bind("OnBackgroundColorChanged", () => moved++);
                 Press("1 first");
-                Wait(() => Main == "Play" && State.Value >= 150);
+                RunUntil(() => Main == "Play" && State.Value >= 150);
                 Press("1 first");
-                Wait(() => Seat(1) == "Take");
+                RunUntil(() => Seat(1) == "Take");
                 var bet = Bet(1);
-                Wait(() => Main == "Ready" && Settings.Model.GetList<long>("History")?.FirstOrDefault() == 310);
+                RunUntil(() => Main == "Ready" && Settings.Model.GetList<long>("History")?.FirstOrDefault() == 310);
                 RunUntil(() => Texts("Seat1/Panel/Balance").LastOrDefault() == Money((ulong)Balance(1), " EUR"));
 
                 Assert.Equal("3.10x", Texts("MainKf/_tbKf").Last(s => s != ""));

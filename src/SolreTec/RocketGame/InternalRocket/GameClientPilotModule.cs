@@ -9,8 +9,7 @@ namespace SolreTec.RocketGame.InternalRocket
     {
         /// <summary>
         /// Copies the pilot info, the round ("State", after this device's bets "PilotPlayerBets") and
-        /// the pilot events into the shared model; replies for other modules are ignored. The RTP is
-        /// kept in the model after UpdateInfo, so a later change asks for a restart.
+        /// the pilot events into the shared model; replies for other modules are ignored.
         /// </summary>
         public override void OnResponseHandler(PClientResponse res)
         {
@@ -24,7 +23,6 @@ namespace SolreTec.RocketGame.InternalRocket
             if (pilot.Info != null)
             {
                 UpdateInfo(pilot.Info.StateName, pilot.Info.ValueFormat, pilot.Info.Language);
-                Settings.Model.Set("RTP", pilot.Info.StateName);
                 UpdateJackpot(pilot.Info.Jackpots.ToList());
             }
 
