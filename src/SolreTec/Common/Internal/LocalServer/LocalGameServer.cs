@@ -136,8 +136,8 @@ namespace SolreTec.Common.Internal.LocalServer
                     response.InstantFruitSlot = HandleFruit(device, request.InstantFruitSlot);
                 if (request.Double != null)
                     response.Double = HandleDouble(device, request.Double);
-                // Balances are given when asked for with the players' count.
-                for (var seat = 1; request.PlayersCount != null && seat <= Seats; seat++)
+                // A pilot request asks for the balances with the players' count (a take does not).
+                for (var seat = 1; (request.Pilot == null || request.PlayersCount != null) && seat <= Seats; seat++)
                     response.Balances.Add(new PBalance { Place = (uint)seat, Currency = Currency, Value = device.Balances[seat] });
                 return response;
             }
