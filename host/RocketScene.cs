@@ -36,7 +36,7 @@ namespace GameHost
 
         private static GameObject BuildRocket()
         {
-            var root = Inactive("Rocket", out RocketGameMain _);
+            var root = Inactive("Rocket", out RocketGameMain main);
             var t = root.transform;
             root.AddComponent<RocketGameUpdater>();
             root.AddComponent<BotsEvents>();
@@ -81,7 +81,9 @@ namespace GameHost
             RocketParts.UI<RectTransform>("UFO", ufo);
             var pool = RocketParts.UI<UFOVFXPool>("VFXPool", ufo);
             RocketParts.UI<UFODropVFX>("VFX", pool.transform).gameObject.SetActive(false);
-            ufo.gameObject.AddComponent<UFODrop>().VFXPool = pool;
+            var drop = ufo.gameObject.AddComponent<UFODrop>();
+            drop.VFXPool = pool;
+            main.Set("_ufoDrop", drop);
 
             for (var seat = 1; seat <= Seats; seat++) BuildRocketSeat(seat, t);
             foreach (var c in t.GetComponentsInChildren<MonoBehaviour>(true)) RocketParts.Fill(c, c.transform);

@@ -183,6 +183,7 @@ namespace Games.Tests
                 Assert.Equal(Money(bet.Kf, "x"), Texts("Seat1/Panel/tKf").Single());
                 Assert.Equal(Money(bet.Win, " EUR"), Texts("Seat1/Panel/winSumEffectAnim/_tValue").Single());
                 Assert.True(moved > 2);
+                Assert.Contains("+" + Money(bet.Win, ""), Texts("UFODrop"));
                 NoExceptions();
             }
             finally

@@ -14,6 +14,8 @@ namespace RocketGame.FsmMain
     /// </summary>
     public class RocketGameMain : ARocketStateBehaviour
     {
+        [SerializeField] private UFODrop _ufoDrop;
+
         public RocketGameMain()
         {
             AddAwake(Init);
@@ -30,6 +32,11 @@ namespace RocketGame.FsmMain
             {
                 {"State", new ZalmeNo.Internal.Proto.QuadaNia.PPilotState()},
                 {"MaxPlayerCount", 8}
+            });
+            // A seat's cash-out sends the payout drop to its panel; bots have no panel.
+            Settings.Model.EventManager.Bind<long, string, SolreTec.Common.Device.APlayerDevice>("OnManDrop", (win, _, player) =>
+            {
+                if (player != null) _ufoDrop.Init(new[] { new UFODrop.UFOPlData { PlayerID = (uint)player.PlayerIndex, Amount = win } });
             });
             Settings.Fsm = new FSM();
             CreateFsm(Settings.Fsm);

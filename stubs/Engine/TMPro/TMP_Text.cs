@@ -13,14 +13,14 @@ namespace TMPro
         /// <summary>Raised for every text that is set, with the component and the text.</summary>
         public static event Action<TMP_Text, string> TextSet;
 
-        /// <summary>Setting logs "[text] object/path = text" and raises TextSet.</summary>
+        /// <summary>Setting logs "[text] object/path = text" when the text changes, and raises TextSet.</summary>
         public virtual string text
         {
             get => shown;
             set
             {
+                if (shown != value) Console.WriteLine($"[text] {EngineLoop.Path(this)} = {value}");
                 shown = value;
-                Console.WriteLine($"[text] {EngineLoop.Path(this)} = {value}");
                 TextSet?.Invoke(this, value);
             }
         }

@@ -89,6 +89,7 @@ namespace SolreTec.SingleGameCommon.Players
         private void OnPlayersDevicesChanged()
         {
             var devices = Settings.GlobalModel.Get("PlayersDevices", new List<APlayerDevice>());
+            Model.Set("PlayersCount", devices.Count);
             var device = devices.FirstOrDefault(d => d.PlayerIndex == Index);
             if (device == null) return;
             GetComponentsInChildren<IPlayerDeviceSubscriber>(true).ForEach(s => s.PlayerDeviceUpdate(device));
