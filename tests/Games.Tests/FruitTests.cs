@@ -216,9 +216,8 @@ namespace Games.Tests
         [Fact]
         public void ScreenFollowsTheSeatInTooltipsPlatesStatusPanelsWinsAndJackpots()
         {
-            M.Set("Jackpots", new List<PEventJackpot> { new() { JackpotName = "Major", Accumulate = 12_345 } });
-            Assert.Equal("Major", Texts("Jackpots/Jackpot1/_name").Last());
-            Assert.Equal("123.45", Texts("Jackpots/Jackpot1/_value").Last());
+            Assert.Equal("Jackpot", Texts("Jackpots/Jackpot1/_name").Last());
+            Assert.Matches(@"^\d+\.\d\d$", Texts("Jackpots/Jackpot1/_value").Last());
             Assert.False(Child(_root, "Jackpots/Jackpot2").gameObject.activeSelf);
             Assert.Equal("BET 10.00", Texts("Seat1/BetCost/betText").Last());
 

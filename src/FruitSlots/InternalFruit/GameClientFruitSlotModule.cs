@@ -28,6 +28,7 @@ namespace FruitSlots.InternalFruit
                 Settings.Model.Set("VideoUrl", res.InstantFruitSlot.Info.BannerUrl);
                 UpdateFlagLogo(res.InstantFruitSlot.Info.DisableLogo);
                 UpdateClientFlags(res.InstantFruitSlot.Info.Flags.ToList());
+                UpdateJackpot(res.InstantFruitSlot.Info.Jackpots.ToList());
 
                 // Bet is cast to int before storage; BetTooltip reads it as "BetCost".
                 Settings.Model.Set("BetCost", (int) res.InstantFruitSlot.Info.Bet);

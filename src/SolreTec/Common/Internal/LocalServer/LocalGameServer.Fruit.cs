@@ -41,8 +41,14 @@ namespace SolreTec.Common.Internal.LocalServer
         PInstantFruitSlotInfo FruitInfo() => new()
         {
             StateName = _rtp, ValueFormat = "{0:point:}", Language = "en", BannerUrl = "", DisableLogo = false,
-            Flags = { _flags.Select(f => new PClientFlag { Key = f.Key, Value = f.Value }) }, Bet = BetCost
+            Flags = { _flags.Select(f => new PClientFlag { Key = f.Key, Value = f.Value }) }, Bet = BetCost,
+            Jackpots = { new PEventJackpot { JackpotName = "Jackpot", Accumulate = _jackpot } }
         };
+
+        /// <summary>
+        /// The jackpot shown with the info: it starts at 500.00 and grows by a hundredth of every stake.
+        /// </summary>
+        ulong _jackpot = 50000;
 
         /// <summary>
         /// Info, or the bets of the current state (none at all spins too). Bets of the previous state are a repeat
@@ -94,6 +100,7 @@ namespace SolreTec.Common.Internal.LocalServer
                     result.TotalWin += result.Places[^1].Win;
                 }
                 device.Balances[bet.PlaceId] = device.Balances[bet.PlaceId] - cost + result.TotalWin;
+                _jackpot += cost / 100;
                 state.Bets.Add(result);
             }
             device.FruitPrev = state;
