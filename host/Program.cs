@@ -93,7 +93,7 @@ namespace GameHost
         }
 
         /// <summary>
-        /// "key Return" presses a key for one frame; "quit" quits; "3 first" presses seat 3's first
+        /// "key Return" presses a key for one frame; "click Apply" clicks the objects whose path ends so; "quit" quits; "3 first" presses seat 3's first
         /// button (see ButtonPanel); any other line is typed text.
         /// </summary>
         public static void Input(string line)
@@ -102,6 +102,7 @@ namespace GameHost
             var parts = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 2 && parts[0] == "key" && Enum.TryParse<KeyCode>(parts[1], true, out var key))
                 UnityEngine.Input.PressKey(key);
+            else if (parts.Length == 2 && parts[0] == "click" && EngineLoop.Click(parts[1])) { }
             else if (line.Trim() == "quit")
                 Application.Quit();
             else

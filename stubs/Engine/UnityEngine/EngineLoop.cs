@@ -81,6 +81,22 @@ namespace UnityEngine
         /// <summary>Thread-safe; the action runs in the next frame on the frame thread.</summary>
         public static void Post(Action action) => Posted.Enqueue(action);
 
+        /// <summary>
+        /// A pointer click, as the event system sends it, on the active objects whose path ends with the given names
+        /// ("Apply", "Seat2/DebugBtns/FirstButton"): pointer down and up to their event triggers, then the click
+        /// handlers. False when no object takes it.
+        /// </summary>
+        public static bool Click(string path)
+        {
+            var targets = Components.OfType<Behaviour>().Where(c => Live(c) && ("/" + Path(c)).EndsWith("/" + path)).ToList();
+            var data = new UnityEngine.EventSystems.PointerEventData();
+            foreach (var type in new[] { UnityEngine.EventSystems.EventTriggerType.PointerDown, UnityEngine.EventSystems.EventTriggerType.PointerUp })
+                foreach (var entry in targets.OfType<UnityEngine.EventSystems.EventTrigger>().SelectMany(t => t.triggers).Where(e => e.eventID == type))
+                    entry.callback.Invoke(data);
+            targets.OfType<UnityEngine.EventSystems.IPointerClickHandler>().ToList().ForEach(h => h.OnPointerClick(data));
+            return targets.Any(t => t is UnityEngine.EventSystems.EventTrigger or UnityEngine.EventSystems.IPointerClickHandler);
+        }
+
         /// <summary>Sends OnApplicationQuit to every live component, then destroys everything.</summary>
         public static void Shutdown()
         {

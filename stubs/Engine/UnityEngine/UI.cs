@@ -87,6 +87,7 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> listeners = new();
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
+        public void Invoke(T0 arg0) => new List<UnityAction<T0>>(listeners).ForEach(l => l(arg0));
     }
 }
 
