@@ -23,7 +23,8 @@ namespace GameHost
 
         public static void Main(string[] args)
         {
-            Application.dataPath = Path.Combine(Environment.CurrentDirectory, "Game_Data");
+            // As an installed game: the launcher and the screen settings sit two folders above the data folder.
+            Application.dataPath = Path.Combine(Environment.CurrentDirectory, "game", "Game_Data");
             Application.persistentDataPath = Path.Combine(Environment.CurrentDirectory, "persistent");
             KeepPlayerLog();
             CommandLineArgs.RepackCommandArgs();
