@@ -32,7 +32,7 @@ namespace GameHost
             var t = root.transform;
             FruitPart<FruitGameUpdater>("Updater", t);
             FruitPart<FruitGameInfo>("Info", t);
-            FruitPart<FruitsLoadingScreen>("Loading", t).Set("time", 2f).Set("loadingAnimationCurve", FruitCurve(0, 0, 1, 1));
+            FruitPart<FruitsLoadingScreen>("Loading", t).Set("time", 2f).Set("loadingAnimationCurve", Curve(0, 0, 1, 1));
             var jackpots = FruitPart<JackpotManager>("Jackpots", t).transform;
             jackpots.GetComponent<JackpotManager>().Set("jackpotControllers",
                 Enumerable.Range(1, 3).Select(i => FruitPart<JackpotController>($"Jackpot{i}", jackpots)).ToArray());
@@ -43,9 +43,9 @@ namespace GameHost
             var sectorConfig = new SectorConfig();
             foreach (var (field, value) in new (string, object)[]
                      {
-                         ("Time", 0.3f), ("WinTime", 1f), ("HighlightIdleTime", 2.5f), ("IconScale", FruitCurve(0, 1, 0.5f, 1.2f, 1, 1)),
-                         ("WinIconScale", FruitCurve(0, 1, 0.5f, 1.3f, 1, 1)), ("HighlightGlowEffect", FruitCurve(0, 0, 0.5f, 1, 1, 0)),
-                         ("HighlightIdleGlowEffect", FruitCurve(0, 0, 1, 1, 2, 0)), ("ShineLocation", FruitCurve(0, 0, 1, 1)),
+                         ("Time", 0.3f), ("WinTime", 1f), ("HighlightIdleTime", 2.5f), ("IconScale", Curve(0, 1, 0.5f, 1.2f, 1, 1)),
+                         ("WinIconScale", Curve(0, 1, 0.5f, 1.3f, 1, 1)), ("HighlightGlowEffect", Curve(0, 0, 0.5f, 1, 1, 0)),
+                         ("HighlightIdleGlowEffect", Curve(0, 0, 1, 1, 2, 0)), ("ShineLocation", Curve(0, 0, 1, 1)),
                          ("ShineColor", new Gradient()), ("DefaultSectorColor", Color.white), ("HighlightSectorColor", Color.red),
                          ("NormalFrame", new Sprite { name = "NormalFrame" }), ("WinFrame", new Sprite { name = "WinFrame" })
                      })
@@ -65,7 +65,7 @@ namespace GameHost
                 .Set("_tooltipControllers", Enumerable.Range(1, Seats).Select(i =>
                 {
                     var tooltip = FruitPart<TooltipController>($"Tooltip{i}", tooltips.transform).Set("time", 1.5f).Set("starDelay", 0.5f)
-                        .Set("scaleCurve", FruitCurve(0, 1, 0.5f, 1.2f, 1, 1)).Set("scaleCurveLight", FruitCurve(0, 1, 0.5f, 1.1f, 1, 1))
+                        .Set("scaleCurve", Curve(0, 1, 0.5f, 1.2f, 1, 1)).Set("scaleCurveLight", Curve(0, 1, 0.5f, 1.1f, 1, 1))
                         .Set("lightsSprites", new[] { new Sprite(), new Sprite(), new Sprite(), new Sprite() }).Set("_starPool", stars);
                     return tooltip.Set("lights", Enumerable.Range(0, 8).Select(l => FruitChild($"Light{l}", tooltip.transform).AddComponent<Image>()).ToArray());
                 }).ToArray());
@@ -97,7 +97,7 @@ namespace GameHost
             FruitPart<PlayerWaitPlate>("WaitPlate", t);
             FruitPart<BetTooltip>("BetCost", t);
             var status = FruitPart<FruitPlayerStatus>("Status", t).Set("_timeAnim", 0.3f)
-                .Set("_openAnim", FruitCurve(0, 0, 1, 1)).Set("_closeAnim", FruitCurve(0, 1, 1, 0));
+                .Set("_openAnim", Curve(0, 0, 1, 1)).Set("_closeAnim", Curve(0, 1, 1, 0));
             var items = (IList)Activator.CreateInstance(typeof(FruitPlayerStatus).GetField("_items", BindingFlags.Instance | BindingFlags.NonPublic)!.FieldType);
             foreach (var s in Enum.GetValues<EFruitPlayerStatus>().Skip(1))
             {
@@ -134,11 +134,5 @@ namespace GameHost
 
             return part;
         }
-
-        /// <summary>A curve through (time, value) pairs.</summary>
-        private static AnimationCurve FruitCurve(params float[] points) => new()
-        {
-            keys = Enumerable.Range(0, points.Length / 2).Select(i => new Keyframe { time = points[2 * i], value = points[2 * i + 1] }).ToArray()
-        };
     }
 }

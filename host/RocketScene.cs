@@ -46,8 +46,8 @@ namespace GameHost
             prefabs.gameObject.SetActive(false);
 
             // The backdrop speeds up and changes colour over its first 32 s, the rocket climbs for 5 s.
-            var background = RocketParts.UI<RocketBackground>("Background", t).Set("m_SpeedCurve", RocketParts.Curve(0, 0, 10, 1))
-                .Set("m_MultipleCurve", RocketParts.Curve(0, 1, 32, 32))
+            var background = RocketParts.UI<RocketBackground>("Background", t).Set("m_SpeedCurve", Curve(0, 0, 10, 1))
+                .Set("m_MultipleCurve", Curve(0, 1, 32, 32))
                 .Set("m_GradientLight", new Gradient { colorKeys = new[] { new GradientColorKey(Color.white, 0), new GradientColorKey(Color.red, 1) } })
                 .transform;
             RocketParts.UI<BackgroundStars>("Stars", background);
@@ -55,16 +55,16 @@ namespace GameHost
             RocketParts.UI<FlyObjectsSpawner>("FlyObjects", background).data =
                 new FlyObjectSpawnData { items = new FlyObject[] { RocketParts.UI<Star>("Star", prefabs) } };
             var start = RocketParts.UI<Animator>("StartBackground", t).gameObject.AddComponent<StartBackground>();
-            start.Set("m_TimeCurve", RocketParts.Curve(0, 0, 10, 1)).Set("m_FillImages", new[] { RocketParts.UI<Image>("Fill", start.transform) });
+            start.Set("m_TimeCurve", Curve(0, 0, 10, 1)).Set("m_FillImages", new[] { RocketParts.UI<Image>("Fill", start.transform) });
             RocketParts.UI<StartedBGObject>("Started", start.transform);
 
             var trajectory = RocketParts.UI<RocketTrajectory>("Trajectory", t);
             var rocket = RocketParts.Get<RectTransform>(trajectory, "m_Rocket");
             trajectory.Set("m_Fires", new[] { RocketParts.UI<ParticleSystem>("Fire", rocket) })
-                .Set("SpeedX", RocketParts.Curve(0, 0, 5, 1)).Set("SpeedY", RocketParts.Curve(0, 0, 5, 1))
-                .Set("PingPongX", RocketParts.Curve(0, 1)).Set("PingPongY", RocketParts.Curve(0, 1));
+                .Set("SpeedX", Curve(0, 0, 5, 1)).Set("SpeedY", Curve(0, 0, 5, 1))
+                .Set("PingPongX", Curve(0, 1)).Set("PingPongY", Curve(0, 1));
             RocketParts.UI<KfLineController>("KfLine", t).Set("_targetRocket", rocket)
-                .Set("_accelCurve", RocketParts.Curve(0, 0, 1, 1)).Set("_scaleCurve", RocketParts.Curve(0, 1));
+                .Set("_accelCurve", Curve(0, 0, 1, 1)).Set("_scaleCurve", Curve(0, 1));
             RocketParts.UI<MainKf>("MainKf", t);
             var status = RocketParts.UI<KfStatus>("KfStatus", t);
             status.Set("gradients", Enumerable.Range(0, 3).Select(i => RocketParts.UI<RectTransform>($"Gradient{i}", status.transform).gameObject).ToArray());
@@ -118,8 +118,8 @@ namespace GameHost
             RocketParts.Data(filling, "items", RocketParts.Types(WaitPlay, Play), RocketParts.Types(Win, WinInfo), RocketParts.Types(Lose));
             var top = RocketParts.UI<RocketPlayerTopPanel>("TopPanel", p);
             RocketParts.Data(top, "panels", Ready, WaitPlay, Play, Win, Lose);
-            (filling.openAnim, filling.closeAnim, filling.timeAnim) = (RocketParts.Curve(0, 0, 1, 1), RocketParts.Curve(0, 1, 1, 0), .2f);
-            (top.openAnim, top.closeAnim, top.timeAnim) = (RocketParts.Curve(0, 0, 1, 1), RocketParts.Curve(0, 1, 1, 0), .2f);
+            (filling.openAnim, filling.closeAnim, filling.timeAnim) = (Curve(0, 0, 1, 1), Curve(0, 1, 1, 0), .2f);
+            (top.openAnim, top.closeAnim, top.timeAnim) = (Curve(0, 0, 1, 1), Curve(0, 1, 1, 0), .2f);
             RocketParts.UI<PlayerAnchor>("Anchor", p);
             var buttons = RocketParts.UI<DebugBtns>("DebugBtns", p);
             buttons.btns = Enum.GetValues<ECustomInputCode>().Select(c => RocketParts.UI<Button>(c.ToString(), buttons.transform)).ToArray();
@@ -190,21 +190,6 @@ namespace GameHost
             public static T Get<T>(object target, string field) => (T)FieldOf(target, field).GetValue(target);
 
             public static System.Collections.Generic.List<EPilotPlayerStateType> Types(params EPilotPlayerStateType[] types) => types.ToList();
-
-            /// <summary>
-            /// Keys as time, value pairs.
-            /// </summary>
-            public static AnimationCurve Curve(params float[] keys) => new()
-            {
-                keys = keys.Chunk(2).Select(k => new Keyframe { time = k[0], value = k[1] }).ToArray()
-            };
-
-            private static FieldInfo FieldOf(object target, string field)
-            {
-                for (var type = target.GetType(); type != null; type = type.BaseType)
-                    if (type.GetField(field, Fields) is { } info) return info;
-                throw new MissingFieldException(target.GetType().Name, field);
-            }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Reflection;
 using FruitSlots.InternalFruit;
 using org.ElvoMex.Tools;
-using org.ElvoMex.Tools.TextLang;
 using SolreTec;
 using SolreTec.Common;
 using SolreTec.Common.Internal.Client;
@@ -64,8 +63,7 @@ namespace GameHost
                 _startup = new GameObject("Startup");
                 _startup.AddComponent<DontDestroyOnLoad>();
                 if (SingleInstance) new GameObject("SingleInstanceService").AddComponent<SingleInstanceService>();
-                new GameObject("SceneLogger").AddComponent<SceneLogger>();
-                new GameObject("InitTextSystem").AddComponent<InitTextSystem>();
+                AddLoggerAndTexts();
                 Inactive("GameClient", out GameClient client);
                 client.Set("_enableDebugLogicServer", Demo);
                 client.gameObject.AddComponent<FruitGameClientRegister>();
@@ -103,15 +101,23 @@ namespace GameHost
         /// <summary>Sets a serialized field, private or inherited, as a scene file would.</summary>
         public static T Set<T>(this T target, string field, object value)
         {
-            for (var type = target.GetType(); type != null; type = type.BaseType)
-            {
-                var info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-                if (info == null) continue;
-                info.SetValue(target, value);
-                return target;
-            }
+            FieldOf(target, field).SetValue(target, value);
+            return target;
+        }
 
+        /// <summary>A field of the target's class or of one of its bases.</summary>
+        private static FieldInfo FieldOf(object target, string field)
+        {
+            for (var type = target.GetType(); type != null; type = type.BaseType)
+                if (type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly) is { } info)
+                    return info;
             throw new MissingFieldException(target.GetType().Name, field);
         }
+
+        /// <summary>A curve through (time, value) pairs.</summary>
+        private static AnimationCurve Curve(params float[] points) => new()
+        {
+            keys = points.Chunk(2).Select(k => new Keyframe { time = k[0], value = k[1] }).ToArray()
+        };
     }
 }
