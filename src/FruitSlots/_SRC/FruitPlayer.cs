@@ -45,6 +45,7 @@ namespace FruitSlots._SRC
             Settings.Model.EventManager.Bind(Constants.OnChanged("ValueFormat"), OnValueFormatChanged);
             
             ChangeBalance();
+            OnErrorChanged();
             OnErrorVisibleChanged();
             OnTotalBetCountChanged();
         }

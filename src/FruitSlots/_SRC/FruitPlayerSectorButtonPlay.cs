@@ -23,6 +23,7 @@ namespace FruitSlots._SRC
         {
             base.Bind();
             Model.EventManager.Bind(Constants.OnChanged(CommonUtils.Field(Index, "PlayButtonAnim")), OnPlayButtonAnimChanged);
+            OnPlayButtonAnimChanged();
         }
 
         protected override void Unbind()

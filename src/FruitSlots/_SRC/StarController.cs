@@ -13,14 +13,15 @@ namespace FruitSlots._SRC
         private Vector3 _controlPoint;
 
         /// <summary>
-        /// Enabling takes effect at once. Disabling hides the trail and circle first, then
-        /// deactivates the object 0.7 s later.
+        /// Enabling takes effect at once and cancels a pending deactivation. Disabling hides the
+        /// trail and circle first, then deactivates the object 0.7 s later.
         /// </summary>
         public void ChangeActive(bool value)
         {
             
             if (value)
             {
+                Path = null;
                 gameObject.SetActive(true);
                 trailRenderer.enabled = true;
                 circleImage.enabled = true;

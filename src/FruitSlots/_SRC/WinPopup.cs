@@ -34,9 +34,11 @@ namespace FruitSlots._SRC
         private void ShowWinMessage(bool big, float time)
         {
             var winObj = big ? _bigWin : _win;
+            // A new win replaces the path, so the other object, whose pending hide may never run,
+            // is hidden here.
+            (big ? _win : _bigWin).SetActive(false);
             _animator.Play();
             Model.EventManager.Invoke("OnSoundManagerPlay", big ? "popup_bigwin" : "popup_youwin");
-            // A new win replaces the path, so a pending hide of the earlier object may never run.
             Path = CPath.Create().Wait(_timeToEnable)
                 .Action(() => winObj.SetActive(true))
                 .Wait(time - _timeToEnable)

@@ -214,19 +214,22 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
         /// </summary>
         protected void ChangeSectorActive(int sector, bool active)
         {
+            var activeSectors = ActiveSectors;
             if (active)
             {
-                if (!ActiveSectors.Contains(sector))
+                if (!activeSectors.Contains(sector))
                 {
-                    ActiveSectors.Add(sector);
+                    activeSectors.Add(sector);
                 }
             }
             else
             {
-                ActiveSectors.Remove(sector);
+                activeSectors.Remove(sector);
             }
 
-            // Refresh is needed because editing the list in place does not go through the setter.
+            // The list is stored silently, as a new empty one is not held yet; Refresh is needed
+            // because editing the list in place does not go through the setter.
+            Model.SilentSet(this.Field(nameof(ActiveSectors)), activeSectors);
             Model.Refresh(this.Field(nameof(ActiveSectors)));
         }
 

@@ -36,10 +36,10 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 
         protected void GetStateSubscribes()
         {
-            // Includes inactive children, then adds components on this object itself, so every
-            // status subscriber is found once at Awake.
+            // Includes inactive children and this object itself, then adds any components on this
+            // object not found yet, so every status subscriber is found once at Awake.
             _statusSubscribers = GetComponentsInChildren<IFruitPlayerStatusSubscriber>(true).ToList();
-            _statusSubscribers.AddRange(GetComponents<IFruitPlayerStatusSubscriber>());
+            _statusSubscribers.AddRange(GetComponents<IFruitPlayerStatusSubscriber>().Except(_statusSubscribers));
             DisconnectMessage.SetDisconnect(false);
         }
         

@@ -106,8 +106,8 @@ namespace FruitSlots._SRC.Player
             UpdateSpeeds(1f);
             SetWin((long)win.TotalWin);
             
-            // After _showWinDelay the fader and the sum appear. After a further _showWinTime they
-            // hide, and the coins burst.
+            // After _showWinDelay the fader, the sum and each winning symbol's sum appear. After a
+            // further _showWinTime they hide, and the coins burst.
             _path = CPath.Create()
                 .Wait(_showWinDelay)
                 .Action(() =>
@@ -115,6 +115,8 @@ namespace FruitSlots._SRC.Player
                     _faderAnim.Play();
                     Model.EventManager.Invoke("OnSoundManagerPlay", "sum_appear");
                     _winSumAnim.Play();
+                    foreach (var place in win.Places.Where(p => p.Win > 0 && SumSectors.ContainsKey(p.Symbol)))
+                        SumSectors[place.Symbol].Play((long)place.Win);
                 })
                 .Wait(_showWinTime)
                 .Action(() =>
