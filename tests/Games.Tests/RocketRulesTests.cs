@@ -41,13 +41,17 @@ namespace Games.Tests
             SeatFsm(4).Change("TakeWait");
             RunUntil(() => Seat(4) == "Lose");
 
-            NextRound(250);
-            Press("1 first");
-            RunUntil(() => Seat(1) == "Bet");
-            SeatFsm(1).Change("TakeWait");
-            Run(1);
-            Assert.Equal("TakeWait", Seat(1));
-            RunUntil(() => Seat(1) == "Ready");
+            // A take in the bet phase falls back to Ready, in this round and again in the next.
+            for (var round = 0; round < 2; round++)
+            {
+                NextRound(250);
+                Press("1 first");
+                RunUntil(() => Seat(1) == "Bet");
+                SeatFsm(1).Change("TakeWait");
+                Run(1);
+                Assert.Equal("TakeWait", Seat(1));
+                RunUntil(() => Seat(1) == "Ready");
+            }
             NoExceptions();
         }
     }

@@ -133,8 +133,12 @@ namespace Games.Tests
             RunUntil(() => Seat(3) == "Bet");
 
             RunUntil(() => Main == "Play" && State.Value >= 110);
+            // A jackpot popup shows over seat 1 while it cashes out: the win plays when it closes.
+            Settings.Model.Set("P1JackpotShow", true);
             Press("1 first");
             RunUntil(() => Seat(1) == "Take");
+            Settings.Model.Set("P1JackpotShow", false);
+            RunUntil(() => Settings.Model.Get("P1Status", RocketGame.EPilotPlayerStateType.Empty) == RocketGame.EPilotPlayerStateType.WinInfo);
             Assert.True(Bet(1).Kf >= 110);
             Assert.Equal(200 * Bet(1).Kf / 100, Bet(1).Win);
             RunUntil(() => Balance(1) == b1 - 200 + (long)Bet(1).Win);

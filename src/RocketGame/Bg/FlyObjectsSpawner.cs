@@ -168,8 +168,8 @@ namespace RocketGame.Bg
 
         private FlyObject GetFlyObject()
         {
-            // If the pool is empty, one extra object is created. It skips Init, SetMaxSpeed and
-            // SetRotateSpeed, unlike the pooled ones.
+            // If the pool is empty, one extra object is created. It skips Init and SetMaxSpeed,
+            // unlike the pooled ones.
             if (_spawned.Count == 0)
             {
                 _spawned.Enqueue(Instantiate(data.GetItem(), _rt.position, Quaternion.identity, _rt));
@@ -178,9 +178,10 @@ namespace RocketGame.Bg
             var t = _spawned.Dequeue();
             t.SetRateSpeed(GetCurrentSpeedRate());
             t.SetDirection(dir);
-            // The scale is multiplied, not assigned, so a reused object keeps growing or shrinking
-            // with each reuse.
-            t.transform.localScale *= data.SizeRateRandom;
+            // A fresh rotate speed and size on each reuse, as SetProgress may have slowed the
+            // rotation while the round stopped.
+            t.SetRotateSpeed(data.RotateSpeedRandom);
+            t.transform.localScale = Vector3.one * data.SizeRateRandom;
             t.gameObject.SetActive(true);
             t.SetColor(color.Evaluate(_globalProgressRate));
             t.SetStartRotate(Random.Range(startRotateRange.x, startRotateRange.y));

@@ -62,13 +62,13 @@ namespace RocketGame.FsmMain
         }
 
         /// <summary>
-        /// The cursor stays hidden on destroy unless test mode is on.
+        /// The cursor is shown again on destroy unless test mode is on.
         /// </summary>
         public void ReturnCursor()
         {
             if (!Cfg.TestMode)
             {
-                Cursor.visible = false;
+                Cursor.visible = true;
             }
         }
 

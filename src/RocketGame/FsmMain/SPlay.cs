@@ -53,7 +53,7 @@ namespace RocketGame.FsmMain
                     // Forwards each bet to the seat FSM given by its Place, so seats still waiting
                     // pick up bets made elsewhere.
                     res.Pilot.Bets.ForEach(bet => GetFSM((int)bet.Place).Invoke("OnPlayerBetRefresh", bet));
-                });
+                }, Log.Error);
         }
 
         public void OnStateChanged()

@@ -406,6 +406,8 @@ namespace RocketGame.FsmPlayer {
         {
             Log.Warn($"Found un-status bet {bet}");
 
+            PilotBet = bet;
+
             Parent.Change("Play");
         }
         
@@ -808,7 +810,7 @@ namespace RocketGame.FsmPlayer {
                                     // until then the bet poll may still find the win.
                                     if (_path == null || !_path.IsPlaying)
                                     {
-                                        if (_path == null)
+                                        if (_path?.IsPlaying != true)
                                         {
                                             _path = CPath.Create()
                                                 .Wait(5f)

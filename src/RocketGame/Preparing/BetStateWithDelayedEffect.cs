@@ -18,7 +18,7 @@ namespace RocketGame.Preparing {
         [SerializeField] protected float _moveSpeedRate;
         [SerializeField] protected RectTransform _rocketImage;
         
-        protected Vector2 _defaultScale;
+        protected Vector3 _defaultScale;
 
         protected override void StartThis() {
             // Remembers the image scale so Stop can restore it each round.

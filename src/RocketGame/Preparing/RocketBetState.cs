@@ -103,12 +103,12 @@ namespace RocketGame.Preparing {
             if (startFire == null)
                 return;
 
+            // Parented to the rocket so the fire moves with it until take-off.
+            startFire.transform.SetParent(rocket, true);
+            
             // Resets the fire to the position stored at start, undoing the detach from the
             // previous round.
             startFire.transform.localPosition = _localPositionStartFire;
-            
-            // Parented to the rocket so the fire moves with it until take-off.
-            startFire.transform.SetParent(rocket, true);
             startFire.Play();
         }
 

@@ -124,9 +124,11 @@ namespace RocketGame.UI
 
         protected virtual void SetValues(List<long> values)
         {
-            for (var index = 0; index < values.Count; index++)
+            for (var index = 0; index < items.Count; index++)
             {
-                items[index].SetValue(values[index]);
+                // Items left from a longer list are hidden; a full list keeps its spare item.
+                items[index].gameObject.SetActive(index < values.Count || values.Count == targetCount);
+                if (index < values.Count) items[index].SetValue(values[index]);
             }
         }
     }

@@ -317,6 +317,11 @@ namespace RocketGame.UI.Players
                 _cacheStatus = _pilotStatus;
                 SetState(EPilotPlayerStateType.Jp);
             }
+            else if (_cacheStatus == EPilotPlayerStateType.Win)
+            {
+                // A win cached during the jackpot still plays its sequence.
+                ShowWinAnim();
+            }
             else
             {
                 SetState(_cacheStatus);

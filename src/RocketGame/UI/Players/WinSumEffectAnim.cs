@@ -89,7 +89,7 @@ namespace RocketGame.UI.Players
             _scaleEffect.ScaleTo(_timeClose * .3f, Vector3.one * 1.2f, EEasingType.CircEaseOut, true);
             _scaleText.ScaleTo(_timeClose * .3f, Vector3.one * 1.2f, EEasingType.CircEaseOut, true);
             _scaleEffect.ScaleTo(_timeClose * .7f, Vector3.zero, EEasingType.CircEaseOut, false);
-            _scaleText.ScaleTo(_timeClose * .7f, Vector3.one, EEasingType.CircEaseOut, false);
+            _scaleText.ScaleTo(_timeClose * .7f, Vector3.zero, EEasingType.CircEaseOut, false);
         }
     }
 }
