@@ -92,9 +92,32 @@ namespace Games.Tests
         [Fact]
         public void ServerChoiceTakesTheCachedBestAddressFirstAndWithoutAnswersForgetsItsPing()
         {
+            // A DNS server that does not answer still leaves a literal address to choose.
+            var cfg = typeof(Cfg).GetProperty("Values", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+            var dns = cfg.GetType().GetProperty("DnsServer")!;
+            var dnsServer = dns.GetValue(cfg);
+            dns.SetValue(cfg, "127.0.0.2");
+            var ips = new IpResolveGetter().SelectIps(new() { new() { AddressTcp = "127.0.0.1", PortTcp = 7001 } }, new()).Wait();
+            dns.SetValue(cfg, dnsServer);
+            Assert.Equal("127.0.0.1", Assert.Single(ips).Ip);
+
             SaveBest("cached", 5);
             SceneManager.LoadScene(Scenes.First);
             RunUntil(() => File.Exists(Info("address_best_connection.txt")) && DataSaver.Load<ServerAddressData>(Info("address_best_connection.txt")).Ping == 0, 5);
+            EngineLoop.Reset();
+            Scenes.RegisterAll();
+
+            // A server that takes the connection but never answers a ping loses its saved ping too
+            // (the saved file is made compact, so the choice's rewrite shows).
+            SaveBest("cached", 5);
+            var cached = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(Info("address_best_connection.txt")), @"\s", "");
+            File.WriteAllText(Info("address_best_connection.txt"), cached);
+            var silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 7001);
+            silent.Start();
+            SceneManager.LoadScene(Scenes.First);
+            RunUntil(() => File.Exists(Info("address_best_connection.txt")) && File.ReadAllText(Info("address_best_connection.txt")) != cached, 15, 0.005f);
+            silent.Stop();
+            Assert.Equal(0, DataSaver.Load<ServerAddressData>(Info("address_best_connection.txt")).Ping);
             EngineLoop.Reset();
             Scenes.RegisterAll();
 
@@ -190,6 +213,11 @@ namespace Games.Tests
             client.Answer = r => new PClientResponse { Trx = r.Trx, Status = PStatus.AnyErrors };
             Send();
             Assert.Equal(PStatus.AnyErrors, Assert.IsType<GameTcpException<PStatus>>(error).Status);
+
+            // While the server search runs there is no client, and a request fails as disconnected.
+            typeof(GameClient).GetField("_gameTcpClient", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(GameClient.Instance, null);
+            Send();
+            Assert.IsType<DisconnectException>(error);
         }
     }
 }

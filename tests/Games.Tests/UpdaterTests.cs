@@ -109,6 +109,8 @@ namespace Games.Tests
             var target = Publish();
             Directory.CreateDirectory(Cfg.PathUpdateFolder);
             File.WriteAllBytes(target + ".bak", _update[..100_000]);
+            // A short copy left at the target by an earlier run is replaced.
+            File.WriteAllBytes(target, _update[..10]);
 
             SceneManager.LoadScene(Scenes.First);
             RunUntil(() => Complete, dt: 0.5f);

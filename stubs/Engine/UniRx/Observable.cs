@@ -77,6 +77,8 @@ namespace UniRx
 
         public static IObservable<T> Create<T>(Func<IObserver<T>, IDisposable> subscribe) => Rx.Create(subscribe);
 
+        public static IObservable<T> Throw<T>(Exception error) => Rx.Throw<T>(error);
+
         /// <summary>Runs the function on the thread pool for each subscription.</summary>
         public static IObservable<T> Start<T>(Func<T> function) => Rx.Defer(() => Rx.Start(function, ThreadPoolScheduler.Instance));
 

@@ -21,7 +21,7 @@ namespace SolreTec.Common.GameComponents {
         
         /// <summary>
         /// Falls back to 10,20,30 when there is no bet array, then clamps any player's index past
-        /// the end to the last entry.
+        /// the end to the last entry; an index still in range takes its bet from the new array.
         /// </summary>
         public void OnBetArrayChanged() {
             int[] bets = Get<int[]>("BetArray", null);
@@ -29,11 +29,13 @@ namespace SolreTec.Common.GameComponents {
                 SilentSet("BetArray", new[]{10, 20, 30});
                 bets =new[]{10, 20, 30};
             }
-            Log.Debug("Set new bets array "+bets.Select(i => i.ToString()).Aggregate((a, b) => a + "," + b));
+            Log.Debug("Set new bets array "+string.Join(",", bets));
             
             for (var i = 1; i <= GetInt("MaxPlayerCount", 8); i++) {
                 if (ContainsKey($"P{i}BetIndex") && GetInt($"P{i}BetIndex") > bets.Length - 1) {
                     Set($"P{i}BetIndex", bets.Length - 1);
+                } else if (ContainsKey($"P{i}BetIndex")) {
+                    Refresh($"P{i}BetIndex");
                 }
             }
         }

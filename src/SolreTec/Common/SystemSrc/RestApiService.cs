@@ -53,7 +53,7 @@ namespace SolreTec.Common.SystemSrc
         {
             var url = _baseUrl + point;
             Log.Debug("GET " + url);
-            UnityWebRequest request = UnityWebRequest.Get(url);
+            using UnityWebRequest request = UnityWebRequest.Get(url);
             // The same headers are set on every request, GET included.
             foreach (var pair in _headers)
             {
@@ -79,7 +79,7 @@ namespace SolreTec.Common.SystemSrc
         {
             var url = _baseUrl + point;
             Log.Debug("POST " + url);
-            UnityWebRequest request = new UnityWebRequest(url, "POST");
+            using UnityWebRequest request = new UnityWebRequest(url, "POST");
             // The body is always sent as UTF-8; a null json throws here.
             var jsonBytes = Encoding.UTF8.GetBytes(json);
             request.uploadHandler = new UploadHandlerRaw(jsonBytes);

@@ -41,7 +41,7 @@ namespace SolreTec.Common.Tools
         public static Vector2 FitWithParent(RawImage image, float padding = 0)
         {
             float w = 0, h = 0;
-            var parent = image.GetComponentInParent<RectTransform>();
+            var parent = image.transform.parent as RectTransform;
             var imageTransform = image.GetComponent<RectTransform>();
 
             // check if there is something to do

@@ -194,9 +194,9 @@ namespace SolreTec.Common.Internal.Client
       if (req.Connection != null)
       {
         var macs = _macAddressChecker.GetMacAddresses();
-        // AddRange runs before the empty check, so a null list would throw here rather than reach
-        // the log line.
-        req.Auth.MacAddresses.AddRange(macs);
+        // A null list adds nothing and reaches the log line.
+        if (macs != null)
+          req.Auth.MacAddresses.AddRange(macs);
         if (macs == null || macs.Count == 0)
           _log.Error("macs == null || macs.Count == 0");
       }
@@ -205,8 +205,8 @@ namespace SolreTec.Common.Internal.Client
       if (req.Referrer == 0)
         req.Referrer = Settings.GlobalModel.GetLong("ReferrerId");
 
-      // Throws if no client exists yet, for example while pings are running.
-      var connection = _gameTcpClient.ObservableSend(req);
+      // Without a client, for example while pings are running, the request fails as disconnected.
+      var connection = _gameTcpClient?.ObservableSend(req) ?? Observable.Throw<PClientResponse>(new DisconnectException());
       
       return connection.Select(res =>
       {

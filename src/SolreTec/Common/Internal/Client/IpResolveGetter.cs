@@ -56,7 +56,7 @@ namespace SolreTec.Common.Internal.Client {
         
         /// <summary>
         /// Sends one A-record query over UDP. The receive timeout makes Receive throw, not hang,
-        /// when no reply comes.
+        /// when no reply comes; a failed query gives no addresses.
         /// </summary>
         private List<System.Net.IPAddress> ResolveDomainSync(string domain, string dnsServer, int port = 53, int timeoutMs = 1500) {
             var udp = new UdpClient();
@@ -80,6 +80,9 @@ namespace SolreTec.Common.Internal.Client {
                 }
 
                 return ParseResponse(response).ToList();
+            }
+            catch (SocketException) {
+                return new List<System.Net.IPAddress>();
             }
             finally {
                 udp.Close();

@@ -213,6 +213,7 @@ namespace SolreTec.Common.Internal.Client
                     }
                 }, err => {
                     _log.Error(err);
+                    SetPing(connect, 0);
                     callback?.Invoke(index);
                 });
         }
@@ -234,6 +235,7 @@ namespace SolreTec.Common.Internal.Client
                     callback?.Invoke(index);
                 }, err => {
                     _log.Error(err);
+                    SetPing(connect, 0);
                     callback?.Invoke(index);
                 });
         }

@@ -120,7 +120,7 @@ namespace SolreTec.Common.SystemSrc.CommonScenes
         {
             // After two duplicate-connection errors in a row, the duplicate message replaces the
             // updater message.
-            GlobalModel.Set("DisconnectMessage", DuplicateCount >= 2 ? Text.Get(Text.Get("app.error.duplicate")) : GlobalModel.GetString("UpdaterMessage"));
+            GlobalModel.Set("DisconnectMessage", DuplicateCount >= 2 ? Text.Get("app.error.duplicate") : GlobalModel.GetString("UpdaterMessage"));
         }
     }
 }

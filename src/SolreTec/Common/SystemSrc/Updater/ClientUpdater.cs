@@ -132,6 +132,7 @@ namespace SolreTec.Common.SystemSrc.Updater
 
             _log.Info($"download path = {_updateInfo.path}");
             _download = true;
+            _progressSended = 0;
             _progressUpdateTime = DateTime.Now;
             string fileName = _updateInfo.path.Split('/').Last();
             string path = GetPath(fileName);
@@ -173,7 +174,7 @@ namespace SolreTec.Common.SystemSrc.Updater
 
         private IEnumerator GetDownloadSize(IObserver<long> observer, CancellationToken cancellationToken)
         {
-            var request = UnityWebRequest.Head(_updateInfo.path);
+            using var request = UnityWebRequest.Head(_updateInfo.path);
             request.timeout = 5;
             request.SendWebRequest();
             while (!request.isDone)
@@ -205,7 +206,7 @@ namespace SolreTec.Common.SystemSrc.Updater
                 yield break;
             }
 
-            var request = UnityWebRequest.Get(_updateInfo.path);
+            using var request = UnityWebRequest.Get(_updateInfo.path);
             var alreadyLoaded = GetDownloadedSizeCacheFile(pathCache);
 
             if (alreadyLoaded != 0)
@@ -217,7 +218,7 @@ namespace SolreTec.Common.SystemSrc.Updater
                 }
                 else if (bytesNeedDownload > 0)
                 {
-                    _progressSended = (ulong)(alreadyLoaded * 100 / bytesNeedDownload);
+                    _progressSended = (ulong)(alreadyLoaded * 10000 / bytesNeedDownload);
                 }
 
                 var continueBytes = "bytes=" + alreadyLoaded + "-";
@@ -277,6 +278,7 @@ namespace SolreTec.Common.SystemSrc.Updater
         private IEnumerator DownloadSuccessApply(string path, string pathCache, IObserver<long> observer, long bytes)
         {
             _log.Info($"Save to {path}");
+            CheckAndRemoveFile(path);
             File.Move(pathCache, path);
 
             yield return new WaitForSeconds(1f);
@@ -335,9 +337,11 @@ namespace SolreTec.Common.SystemSrc.Updater
         private string DownloadRequestWaitTick(string pathCache, long alreadyLoaded, long bytesNeedDownload,
             CancellationToken ct)
         {
+            // The cache file is appended to, so its length already holds the bytes loaded before.
+            // Without a known size the loaded bytes themselves are the progress.
             var fInfo = new FileInfo(pathCache);
-            var progress = (fInfo.Length + alreadyLoaded) / (float)bytesNeedDownload;
-            var currentSendedProgress = (ulong)(progress * 10000);
+            var progress = fInfo.Length / (float)bytesNeedDownload;
+            var currentSendedProgress = bytesNeedDownload > 0 ? (ulong)(progress * 10000) : (ulong)fInfo.Length;
             if (currentSendedProgress > _progressSended)
             {
                 _progressSended = currentSendedProgress;

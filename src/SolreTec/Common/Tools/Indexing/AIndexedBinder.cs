@@ -20,9 +20,8 @@ namespace SolreTec.Common.Tools.Indexing
             get => _index;
             set
             {
-                // Unbind runs only for positive indexes, while Bind runs for any nonzero value, so
-                // a negative index is bound but never unbound here.
-                if (_index > 0)
+                // Unbind and Bind both run for any nonzero value, so a negative index is unbound too.
+                if (_index != 0)
                 {
                     Unbind();
                 }
