@@ -30,16 +30,16 @@ namespace org.ElvoMex.Tools
                     }
                     else if (cmdArguments[i].Contains(valueDivider))
                     {
-                        var flagInfo = cmdArguments[i].Split(valueDivider);
-                        // Only the text between the first and second divider is kept.
+                        var flagInfo = cmdArguments[i].Split(valueDivider, 2);
+                        // Everything after the first divider is the value.
                         flagValue = flagInfo[1];
                         cmdArguments[i] = flagInfo[0];
                     }
 
-                    // A repeated flag makes Add throw. Every occurrence of the prefix is stripped
-                    // from the name, not only the leading one.
-                    Args.Add(cmdArguments[i].Replace(prefix, ""),
-                        !string.IsNullOrEmpty(flagValue) ? flagValue : true);
+                    // A repeated flag keeps its last value. Every occurrence of the prefix is
+                    // stripped from the name, not only the leading one.
+                    Args[cmdArguments[i].Replace(prefix, "")] =
+                        !string.IsNullOrEmpty(flagValue) ? flagValue : true;
                 }
             }
 

@@ -36,18 +36,19 @@ namespace org.ElvoMex.Tools
         }
 
         /// <summary>
-        /// Matches by process name only, so any process that shares this executable's name is
-        /// closed. The work runs on the thread pool, and notifications are observed there too, not
-        /// on Unity's main thread.
+        /// Matches by process name and start time, so any process that shares this executable's
+        /// name and started before this one is closed. The work runs on the thread pool, and
+        /// notifications are observed there too, not on Unity's main thread.
         /// </summary>
         private static IObservable<Unit> KillOtherInstancesAsync(int currentPid)
         {
             return Observable.Start(() =>
             {
                 var processName = Process.GetCurrentProcess().ProcessName;
+                var startTime = Process.GetCurrentProcess().StartTime;
                 var otherProcesses = Process
                     .GetProcessesByName(processName)
-                    .Where(p => p.Id != currentPid)
+                    .Where(p => p.Id != currentPid && p.StartTime < startTime)
                     .ToArray();
 
                 if (otherProcesses.Length == 0)
@@ -123,9 +124,11 @@ namespace org.ElvoMex.Tools
         {
             return Observable.Start(() =>
             {
-                var currentPid = Process.GetCurrentProcess().Id;
-                return Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName)
-                    .Any(p => p.Id != currentPid);
+                using var current = Process.GetCurrentProcess();
+                var processes = Process.GetProcessesByName(current.ProcessName);
+                var anyOther = processes.Any(p => p.Id != current.Id);
+                foreach (var process in processes) process.Dispose();
+                return anyOther;
             });
         }
     }

@@ -13,15 +13,14 @@ namespace org.ElvoMex.Tools.Buttons.ButtonWithAnimator
         public event Action<BtnStateAnimType> OnChangeState;
         
         /// <summary>
-        /// With _disableSelectState on, Selected is shown as Highlighted or Normal depending on
-        /// hover. That path returns before CurrentState changes or OnChangeState is raised.
+        /// With _disableSelectState on, Selected is shown and tracked as Highlighted or Normal
+        /// depending on hover.
         /// </summary>
         protected override void DoStateTransition(SelectionState state, bool instant)
         {
             if (_disableSelectState && state == SelectionState.Selected)
             {
-                base.DoStateTransition(_isHover ? SelectionState.Highlighted : SelectionState.Normal, instant);
-                return;
+                state = _isHover ? SelectionState.Highlighted : SelectionState.Normal;
             }
             
             base.DoStateTransition(state, instant);
