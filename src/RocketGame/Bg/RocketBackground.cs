@@ -130,10 +130,10 @@ namespace RocketGame.Bg
             {
                 // On joining mid-round, the rate jumps to the server's elapsed seconds so the
                 // visuals catch up. Gaps of 2 s or less are left to the normal climb.
-                double ms = (StateCurrent.CurrentTime - StateCurrent.StartTime) / 1000.0;
-                if (ms > 2 && ms > _rate)
+                double seconds = (StateCurrent.CurrentTime - StateCurrent.StartTime) / 1000.0;
+                if (seconds > 2 && seconds > _rate)
                 {
-                    SetRate((float)ms);
+                    SetRate((float)seconds);
                 }
             }
 

@@ -20,7 +20,7 @@ namespace RocketGame.FsmMain
         public SReady()
         {
             AddEnter(Enter);
-            AddEnter(RefreshBestList);
+            AddEnter(RefreshBetList);
             // Runs the transition check on entry too, so a round already in Play or Win is not
             // missed.
             AddEnter(OnStateChanged);
@@ -34,7 +34,7 @@ namespace RocketGame.FsmMain
             Settings.Invoke("OnResetFlying");
         }
 
-        public void RefreshBestList()
+        public void RefreshBetList()
         {
             Log.Debug($"Refresh info ...");
 

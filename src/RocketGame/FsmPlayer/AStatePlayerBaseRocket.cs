@@ -114,10 +114,10 @@ namespace RocketGame.FsmPlayer
             // The index is looked up by value, so duplicate values give the first match.
             var betArray = Model.Get<int[]>("BetArray");
             var smallerBets = betArray.Where(b => balance >= b).ToList();
-            var newBetIndex = betArray.Min();
+            var newBet = betArray.Min();
             if (smallerBets.Count != 0)
-                newBetIndex = smallerBets.Max();
-            BetIndex = betArray.ToList().IndexOf(newBetIndex);
+                newBet = smallerBets.Max();
+            BetIndex = betArray.ToList().IndexOf(newBet);
         }
 
         protected virtual void StateChanged(PPilotState state)

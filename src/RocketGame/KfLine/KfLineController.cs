@@ -71,9 +71,9 @@ namespace RocketGame.KfLine {
 
         public void Init() {
             _dataHolder = new KfLineDataHolder();
-            Vector3[] conters = new Vector3[4];
-            _container.GetWorldCorners(conters);
-            _rangePosContainer = new Vector2(conters[0].y, conters[1].y);
+            Vector3[] corners = new Vector3[4];
+            _container.GetWorldCorners(corners);
+            _rangePosContainer = new Vector2(corners[0].y, corners[1].y);
             // Gap between items; needs at least two items, since one item divides by zero.
             float freeSpaceItem = Mathf.Max(0, (_container.rect.size.y - _sizeItemY * _items.Count) / (_items.Count - 1));
             float heighItemsSum = (_sizeItemY * _items.Count + freeSpaceItem * (_items.Count - 1)) * _proto.transform.localScale.y;
@@ -184,8 +184,8 @@ namespace RocketGame.KfLine {
 
                 Color color = _colorItemsLifetime.Evaluate(rate);
                  // The fractional rate fades items at the wrap points so jumps stay hidden.
-                 Color color2 = _extraAlphaGradient.Evaluate(item.CurrentRate % 1);
-                 item.SetColor(color.SetA(Mathf.Min(color.a, color2.a)) * _currentAlphaRate);
+                 Color extraAlphaColor = _extraAlphaGradient.Evaluate(item.CurrentRate % 1);
+                 item.SetColor(color.SetA(Mathf.Min(color.a, extraAlphaColor.a)) * _currentAlphaRate);
                 item.SetScale(_scaleCurve.Evaluate(rate) * _scaleRate);
             }
         }

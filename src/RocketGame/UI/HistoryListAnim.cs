@@ -51,10 +51,10 @@ namespace RocketGame.UI
 
         public virtual void OnHistoryChanged()
         {
-            var list1 = Model.GetList("History", new List<long>());
+            var history = Model.GetList("History", new List<long>());
 
             // Only the first targetCount values are shown.
-            var list = list1.Count > targetCount ? new List<long>(list1.Take(targetCount)) : list1;
+            var list = history.Count > targetCount ? new List<long>(history.Take(targetCount)) : history;
             // When the list is full, one extra item is kept, so the leftover item can sit in the
             // hidden slot while the strip slides.
             while (items.Count < (list.Count == targetCount ? targetCount + 1 : list.Count))

@@ -24,13 +24,13 @@ namespace RocketGame.UI.Players
 
         public WinSumEffectAnim()
         {
-            AddEnable(This);
+            AddEnable(OnEnableThis);
         }
 
         /// <summary>
         /// Hidden on every enable so no old effect shows again.
         /// </summary>
-        private void This()
+        private void OnEnableThis()
         {
             _effectContainer.SetActive(false);
         }
