@@ -54,8 +54,7 @@ namespace RocketGame.FsmMain
             var state = Model.Get<PPilotState>("State");
             // The game counts as ready only while the server is taking bets; a missing state reads
             // as not ready.
-            bool isReady = state?.GameState == PEventGameState.Bet;
-            return isReady;
+            return state?.GameState == PEventGameState.Bet;
         }
     }
 }

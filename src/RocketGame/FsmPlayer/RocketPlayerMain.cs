@@ -161,7 +161,7 @@ namespace RocketGame.FsmPlayer {
             {
                 // A fresh transaction id is made once per entry, so every retry of this placement
                 // carries the same id.
-                _trx = Google.Protobuf.ByteString.CopyFrom(Guid.NewGuid().ToByteArray());;
+                _trx = Google.Protobuf.ByteString.CopyFrom(Guid.NewGuid().ToByteArray());
                 PlaceBet();
             }
         }
@@ -712,7 +712,7 @@ namespace RocketGame.FsmPlayer {
         {
             // Matching needs both the seat and the bet id, since ids from earlier rounds may still
             // be listed.
-            var bet = CurrentPilotBets.FirstOrDefault(b => (long) b.Place == PlayerIndex && PilotBet.Id == b.Id);
+            var bet = CurrentPilotBets.FirstOrDefault(b => b.Place == PlayerIndex && PilotBet.Id == b.Id);
 
             if (bet != null && State.GameState != PEventGameState.Bet && bet.Win > 0)
             {

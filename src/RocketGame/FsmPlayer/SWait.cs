@@ -102,7 +102,7 @@ namespace RocketGame.FsmPlayer
         /// </summary>
         protected void CheckBets()
         {
-            var bet = CurrentPilotBets.FirstOrDefault(b => (long)b.Place == PlayerIndex && b.Id == State.Id);
+            var bet = CurrentPilotBets.FirstOrDefault(b => b.Place == PlayerIndex && b.Id == State.Id);
             if (bet != null)
             {
                 OnPlayerBetRefresh(bet);

@@ -9,7 +9,6 @@ using org.ElvoMex.Core.Path;
 using org.ElvoMex.Core.Utils;
 using TMPro;
 using UnityEngine;
-using nn = System.Math;
 
 namespace RocketGame.KfLine {
 

@@ -40,8 +40,7 @@ namespace RocketGame.KfLine {
             if ((int) _currentRate > _currentRateSymbol) {
                 _currentRateSymbol = (int) _currentRate;
 
-                int dataSend = _dataHolder.GetData();
-                SetData(dataSend);
+                SetData(_dataHolder.GetData());
             }
 
             ApplyPos();

@@ -106,10 +106,9 @@ namespace RocketGame.Trajectory {
                 // y=0.5 gives 0.25+1*3.75=4.
                 SetSpeed(0.25f +(_normalizedDirection.x + _normalizedDirection.y) * 3.75f);
                 
-                Vector2 pr = _normalizedDirection;
                 // Both curves must nearly reach 1 before the switch; a curve that stops below
                 // 0.999 keeps the rocket in the climb phase for good.
-                if (pr.y >= 0.999f && pr.x >= 0.999f) {
+                if (_normalizedDirection.y >= 0.999f && _normalizedDirection.x >= 0.999f) {
                     _isPingPongStart = true;
                     // Resetting the clock starts the ping-pong curves at time 0.
                     _time = Time.time;

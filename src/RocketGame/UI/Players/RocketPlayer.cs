@@ -274,8 +274,7 @@ namespace RocketGame.UI.Players
 
         private void OnBetChanged()
         {
-            var betFormatted = $"{GameUtils.GetFormattedValueString(Bet, Currency)}";
-            tBet.text = betFormatted;
+            tBet.text = $"{GameUtils.GetFormattedValueString(Bet, Currency)}";
         }
 
         private void OnBetAnim()
@@ -332,7 +331,7 @@ namespace RocketGame.UI.Players
         {
             // Each popup shows only when the event's Place equals this seat; a zero balance amount
             // shows no popup.
-            if (ev.BalanceEvent != null && (long)ev.BalanceEvent.Place == Index)
+            if (ev.BalanceEvent != null && ev.BalanceEvent.Place == Index)
             {
                 var val = ev.BalanceEvent.Amount;
 
@@ -342,13 +341,13 @@ namespace RocketGame.UI.Players
                     popups.Show(EGameEventType.CashOut, "app.game.cash_out".Text(), Math.Abs(ev.BalanceEvent.Amount), "cash_out");
             }
 
-            if (ev.JackpotEvent != null && (long)ev.JackpotEvent.Place == Index)
+            if (ev.JackpotEvent != null && ev.JackpotEvent.Place == Index)
             {
                 var jackpotEvent = ev.JackpotEvent;
                 popups.Show(EGameEventType.Jackpot, jackpotEvent.Jackpot.JackpotName, jackpotEvent.Amount, "jackpot");
             }
 
-            if (ev.FinalBonus != null && (long)ev.FinalBonus.Place == Index)
+            if (ev.FinalBonus != null && ev.FinalBonus.Place == Index)
             {
                 var finalBonus = ev.FinalBonus;
                 popups.Show(EGameEventType.FinalBonus, "app.game.final_bonus".Text(), finalBonus.Amount, "final_bonus");

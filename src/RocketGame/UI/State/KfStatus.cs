@@ -55,7 +55,7 @@ namespace RocketGame.UI.State
             {
                 // Each level ends where the next one begins, and the last level is capped at
                 // 9999999.
-                _statusDatas[i].MaxKf = (ulong) (i + 1 < _statusDatas.Count ? _statusDatas[i + 1].Kf : 9999999);
+                _statusDatas[i].MaxKf = i + 1 < _statusDatas.Count ? _statusDatas[i + 1].Kf : 9999999;
             }
         }
         
