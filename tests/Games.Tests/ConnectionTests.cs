@@ -67,10 +67,10 @@ namespace Games.Tests
             RunUntil(() => Pin != null);
             _server.Type(Pin);
             _server.WaitFor("paired");
-            RunUntil(() => Active == CommonUtilsScene);
+            RunUntil(() => Active == GameScene);
         }
 
-        private const string CommonUtilsScene = SolreTec.CommonUtils.SceneSelectGameLoad;
+        private const string GameScene = SolreTec.CommonUtils.SceneSelectGameLoad;
 
         [Fact]
         public void DisconnectCountsDownRetriesShowsDuplicatesAndFlagsAndGoesBackToPairing()
@@ -118,7 +118,7 @@ namespace Games.Tests
             try
             {
                 SceneManager.LoadScene(Scenes.First);
-                RunUntil(() => Active == CommonUtilsScene);
+                RunUntil(() => Active == GameScene);
                 Assert.True(GameClient.Instance.Connected);
             }
             finally
