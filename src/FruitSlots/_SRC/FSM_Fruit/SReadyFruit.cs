@@ -48,11 +48,11 @@ namespace FruitSlots._SRC.FSM_Fruit
 			}
 			else
 			{
-				string text = GetReloadStateName();
+				string stateName = GetReloadStateName();
 				// An empty name means no reload is pending, so the state stays in Ready.
-				if (!string.IsNullOrEmpty(text))
+				if (!string.IsNullOrEmpty(stateName))
 				{
-					Parent.Change(text);
+					Parent.Change(stateName);
 				}
 			}
 		}

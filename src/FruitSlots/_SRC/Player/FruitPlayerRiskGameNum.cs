@@ -11,7 +11,7 @@ namespace FruitSlots._SRC.Player
     {
         [SerializeField] private TMP_Text _doubleText;
 
-        private int _doubleWIn;
+        private int _doubleWin;
 
         protected override void Bind() {
             base.Bind();
@@ -31,12 +31,12 @@ namespace FruitSlots._SRC.Player
         /// Random.Range for ints is exclusive. Then it settles on the received value.
         /// </summary>
         private void PlayHiloAnim(int value) {
-            _doubleWIn = value;
+            _doubleWin = value;
             Model.EventManager.Invoke("OnSoundManagerLoop", "tor_points");
             Path = EasingPath.EasingLinear(CPath.Create(), 1f, 0f, 1f, t => { _doubleText.text = Random.Range(1, 15).ToString();})
                 .Action(() => {
                     Model.EventManager.Invoke("OnSoundManagerStop", "tor_points");
-                    _doubleText.text = _doubleWIn.ToString();
+                    _doubleText.text = _doubleWin.ToString();
                 });
         }
 
@@ -44,8 +44,8 @@ namespace FruitSlots._SRC.Player
         /// The value argument is ignored, and the display is always reset to 0.
         /// </summary>
         private void OnSetValue(int value) {
-            _doubleWIn = 0;
-            _doubleText.text = _doubleWIn.ToString();
+            _doubleWin = 0;
+            _doubleText.text = _doubleWin.ToString();
         }
     }
 }

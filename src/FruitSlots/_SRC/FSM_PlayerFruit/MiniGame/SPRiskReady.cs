@@ -48,23 +48,23 @@ namespace FruitSlots._SRC.FSM_PlayerFruit.MiniGame
 		
 		protected void UpdateSectors()
 		{
-			var buttonsSectors = new List<int>();
+			var disabledSectors = new List<int>();
 			// Halving is disabled when it would give one credit or less, and doubling is disabled
 			// when the doubled stake would be more than the balance. E.g. 4 credits at multiplier
 			// 0.5 gives 1, so halving is blocked.
 			if (_startWinBets * _multi * 0.5 <= 1)
 			{
-				buttonsSectors.Add(FruitButtons.HiloBet);
+				disabledSectors.Add(FruitButtons.HiloBet);
 			}
 			
 			if (_startWinBets * _multi * 2 * BetCost > BalanceReal)
 			{
-				buttonsSectors.Add(FruitButtons.HiloHalf);
+				disabledSectors.Add(FruitButtons.HiloHalf);
 			}
 
 			SelectableSectors = RiskSectors;
-			ActiveSectors = RiskSectors.Except(buttonsSectors).ToArray().ToList();
-			if (!buttonsSectors.Contains(SelectSector))
+			ActiveSectors = RiskSectors.Except(disabledSectors).ToArray().ToList();
+			if (!disabledSectors.Contains(SelectSector))
 			{
 				SetActiveToSelected(SelectSector);
 			}

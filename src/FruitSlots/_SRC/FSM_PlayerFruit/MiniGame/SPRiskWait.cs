@@ -35,9 +35,9 @@ namespace FruitSlots._SRC.FSM_PlayerFruit.MiniGame
 			}, null, PlayerIndex).ObserveOnMainThread().Subscribe(res =>
 			{
 				// A missing bet in the reply counts as 0, which SPRiskResult treats as a loss.
-				var w = (long)(res.Double.Bet?.Win ?? 0);
-				Model.Set(Field("BalanceOffset"), -w);
-				Model.Set("DoubleWin", w);
+				var win = (long)(res.Double.Bet?.Win ?? 0);
+				Model.Set(Field("BalanceOffset"), -win);
+				Model.Set("DoubleWin", win);
 				Parent.Change(RiskResultHiloS.Name);
 			}, err =>
 			{
