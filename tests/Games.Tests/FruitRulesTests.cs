@@ -116,14 +116,14 @@ namespace Games.Tests
                 return Win;
             }).ToArray();
 
-            Assert.Equal(new long[] { 4000, 2000, 1000, 1000 }, Clicks(FruitButtons.HiloBet, 4));
+            Assert.Equal(new long[] { 4000, 2000, 1000, 1000 }, Clicks(FruitButtons.HiloHalf, 4));
             Assert.Equal(-1000, Settings.Model.GetLong("P1BalanceOffset"));
-            Assert.Equal(new long[] { 2000, 4000, 9000, 18_000, 18_000 }, Clicks(FruitButtons.HiloHalf, 5));
-            Assert.DoesNotContain(FruitButtons.HiloHalf, Settings.Model.GetList<int>("P1ActiveSectors"));
+            Assert.Equal(new long[] { 2000, 4000, 9000, 18_000, 18_000 }, Clicks(FruitButtons.HiloDouble, 5));
+            Assert.DoesNotContain(FruitButtons.HiloDouble, Settings.Model.GetList<int>("P1ActiveSectors"));
 
-            Clicks(FruitButtons.HiloBet, 2);
+            Clicks(FruitButtons.HiloHalf, 2);
             BalanceReal(5000);
-            Clicks(FruitButtons.HiloHalf, 1);
+            Clicks(FruitButtons.HiloDouble, 1);
             Assert.Equal(4000, Win);
             Assert.True(InError);
         }

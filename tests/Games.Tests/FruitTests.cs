@@ -189,10 +189,10 @@ namespace Games.Tests
             Press("2 double", () => Seat(2, "RiskGameActive", false));
             Assert.Equal(FruitButtons.HiloTakePoints, Seat(1, "SelectSector", 0));
 
-            Scroll(1, FruitButtons.HiloBet, "up");
+            Scroll(1, FruitButtons.HiloHalf, "up");
             Press("1 double", () => Seat(1, "Win", 0L) == 3000);
             Assert.Equal(102_000, Balance(1));
-            Scroll(1, FruitButtons.HiloHalf);
+            Scroll(1, FruitButtons.HiloDouble);
             Press("1 double", () => Seat(1, "Win", 0L) == 6000);
             Press("1 double", () => Seat(1, "Win", 0L) == 12_000);
             Scroll(1, FruitButtons.HiloSmall);

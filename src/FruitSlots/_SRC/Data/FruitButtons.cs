@@ -10,9 +10,9 @@ namespace FruitSlots._SRC.Data
         public const int Clear = 101;
         public const int Play = 102;
         /// <summary>Halves the risk stake.</summary>
-        public const int HiloBet = 111;
+        public const int HiloHalf = 111;
         /// <summary>Doubles the risk stake.</summary>
-        public const int HiloHalf = 112;
+        public const int HiloDouble = 112;
         public const int HiloSmall = 113;
         public const int HiloBig = 114;
         public const int HiloTakePoints = 115;

@@ -54,12 +54,12 @@ namespace FruitSlots._SRC.FSM_PlayerFruit.MiniGame
 			// 0.5 gives 1, so halving is blocked.
 			if (_startWinBets * _multi * 0.5 <= 1)
 			{
-				disabledSectors.Add(FruitButtons.HiloBet);
+				disabledSectors.Add(FruitButtons.HiloHalf);
 			}
 			
 			if (_startWinBets * _multi * 2 * BetCost > BalanceReal)
 			{
-				disabledSectors.Add(FruitButtons.HiloHalf);
+				disabledSectors.Add(FruitButtons.HiloDouble);
 			}
 
 			SelectableSectors = RiskSectors;
@@ -118,11 +118,11 @@ namespace FruitSlots._SRC.FSM_PlayerFruit.MiniGame
 			Model.EventManager.Invoke("OnSoundManagerPlay", "btn_any");
 			switch (buttonId)
 			{
-				case FruitButtons.HiloBet:
+				case FruitButtons.HiloHalf:
 					ChangeBet(0.5f);
 					break;
 				
-				case FruitButtons.HiloHalf:
+				case FruitButtons.HiloDouble:
 					ChangeBet(2);
 					break;
 
