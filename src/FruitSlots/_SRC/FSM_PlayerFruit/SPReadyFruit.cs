@@ -171,7 +171,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			// When the cursor moves forward from sector 8 onto sector 101, and 8 is not the last
 			// selectable sector, the index skips one further past 101.
 			if (index > 0 && SelectableSectors[CurrentSelectIndex % SelectableSectors.Length] == 8 &&
-			    CurrentSelectIndex != SelectableSectors.Length - 1 && SelectableSectors[index] == 101) return index + 1;
+			    CurrentSelectIndex != SelectableSectors.Length - 1 && SelectableSectors[index] == FruitButtons.Clear) return index + 1;
 			return index;
 		}
 
@@ -367,7 +367,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			var totalBets = PlayerBets.Sum(b => b.Value);
 			// The Play button animates only when something is bet, sector 102 is not selected, and
 			// the balance covers the bets in whole credits.
-			Model.Set(Field("PlayButtonAnim"), totalBets > 0 && SelectSector != 102 && BalanceReal / BetCost >= totalBets);
+			Model.Set(Field("PlayButtonAnim"), totalBets > 0 && SelectSector != FruitButtons.Play && BalanceReal / BetCost >= totalBets);
 		}
 	}
 }

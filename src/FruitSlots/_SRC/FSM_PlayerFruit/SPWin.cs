@@ -56,7 +56,7 @@ namespace FruitSlots._SRC.FSM_PlayerFruit
 			Model.EventManager.Invoke(Event("WinShow"), PlayerStateBet);
 			Win = (long)PlayerStateBet.TotalWin;
 			// A symbol's sector is its enum value plus one.
-			ActiveSectors = PlayerStateBet.Places.Where(bet => bet.Win != 0).Select(bet => (int)bet.Symbol + 1).ToList();
+			ActiveSectors = PlayerStateBet.Places.Where(bet => bet.Win != 0).Select(bet => bet.Symbol + 1).ToList();
 			Model.EventManager.Invoke(Event("OnPlayWinSector"), ActiveSectors);
 		}
 		
