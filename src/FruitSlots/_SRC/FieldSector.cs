@@ -43,7 +43,7 @@ namespace FruitSlots._SRC
 		{
 			if (value)
 			{
-				HighlightDirty();
+				HighlightIdle();
 			}
 		}
 
@@ -76,7 +76,7 @@ namespace FruitSlots._SRC
 		}
 
 
-		private void HighlightDirty()
+		private void HighlightIdle()
 		{
 			Path = EasingPath.EasingLinear(new CPath(), sectorConfig.HighlightIdleTime, 0, 2, (t) =>
 				{

@@ -144,8 +144,8 @@ namespace FruitSlots._SRC {
                 }), 
                     1f, 0f, 1f, t => {
                     // PingPong over t·7 flips the sprite seven times across the one-second ease.
-                    var swith = Mathf.PingPong((Mathf.Clamp01(t / 1f)) * 7, 1f) > 0.5f;
-                    lightImage.sprite = swith ? lightsSprites[2] : lightsSprites[3];
+                    var lit = Mathf.PingPong((Mathf.Clamp01(t / 1f)) * 7, 1f) > 0.5f;
+                    lightImage.sprite = lit ? lightsSprites[2] : lightsSprites[3];
                     // The counter stays at 0 for the first half second, then climbs linearly to
                     // winValue. For example, winValue 1000 at t=0.75 shows 500.
                     var t1 = Mathf.Clamp01((t - 0.5f) / 0.5f);
@@ -167,8 +167,8 @@ namespace FruitSlots._SRC {
             Path ??= CPath.Create();
 
             EasingPath.EasingLinear(Path, time, 0f, 1f, t => {
-                var newVal = Mathf.PingPong((Mathf.Clamp01(t / 1f)) * 7, 1f) > 0.5f;
-                lightImage.sprite = newVal ? lightsSprites[2] : lightsSprites[3];
+                var lit = Mathf.PingPong((Mathf.Clamp01(t / 1f)) * 7, 1f) > 0.5f;
+                lightImage.sprite = lit ? lightsSprites[2] : lightsSprites[3];
                 // Stars fire once per run, when t first passes starDelay. The flag is reset only
                 // when the segment ends.
                 if (t > starDelay) {

@@ -24,7 +24,7 @@ namespace FruitSlots._SRC.Field
 		private uint[] _winSectors;
 		private bool _isSpinning;
 		private int _currentIdleAnimId;
-		private bool _stateActivated;
+		private bool _idleActive;
 
 		public Reels()
 		{
@@ -67,8 +67,8 @@ namespace FruitSlots._SRC.Field
 		{
 			bool isActive = Model.GetBool("FieldIdleActive");
 			// Ignores repeats so the idle coroutine is not started twice.
-			if (isActive == _stateActivated) return;
-			_stateActivated = isActive;
+			if (isActive == _idleActive) return;
+			_idleActive = isActive;
 			if (isActive)
 				StartCoroutine(PlayIdleFieldAnimation());
 			else
@@ -217,7 +217,7 @@ namespace FruitSlots._SRC.Field
 		private IEnumerator PlayIdleFieldAnimation()
 		{
 			_currentIdleAnimId = UnityEngine.Random.Range(0, 3);
-			_stateActivated = true;
+			_idleActive = true;
 			int currentStartIndex = 0;
 			float timeIdleOpen = _idleCycleTime * 0.4f;
 			float timeIdleClose = _idleCycleTime * 0.6f;
@@ -247,9 +247,9 @@ namespace FruitSlots._SRC.Field
 						for (int i = 0; i < 4; i++)
 						{
 							int index = (currentStartIndex + i * 6) % _sectors.Length;
-							int index2 = (index + 1) % _sectors.Length;
+							int nextIndex = (index + 1) % _sectors.Length;
 							_sectors[index].PlayIdleLight(timeIdleOpen, timeIdleClose);
-							_sectors[index2].PlayIdleLight(timeIdleOpen, timeIdleClose);
+							_sectors[nextIndex].PlayIdleLight(timeIdleOpen, timeIdleClose);
 						}
 						yield return new WaitForSeconds(1.55f);
 						currentStartIndex = (currentStartIndex + 2) % _sectors.Length;
