@@ -74,25 +74,25 @@ namespace SolreTec.Common.GameComponents {
         /// maximum.
         /// </summary>
         public void SetMaxBet() {
-            var l = new List<int>();
+            var bets = new List<int>();
             for (var i = 0; i < 10; i++) {
-                l.Add(Get<int>($"P{i}Bet"));
+                bets.Add(Get<int>($"P{i}Bet"));
             }
-            Set("MaxCurrentPlayerBet", l.Max());
+            Set("MaxCurrentPlayerBet", bets.Max());
         }
         
         /// <summary>
         /// Given fields take precedence over the defaults. Each place starts at index 0 with the
-        /// first bet, and the copied _i gives each handler its own place number.
+        /// first bet, and the copied index gives each handler its own place number.
         /// </summary>
         public GameModel(Dictionary<string, object> ext) : base(DictionaryHelper.UnionDictionaries(ext, _defaultFields)) {
             EventManager.Bind("OnBetArrayChanged", OnBetArrayChanged);
             for (int i = 1; i <= GetInt("MaxPlayerCount", 8); i++) {
                 Set($"P{i}BetIndex", 0);
                 Set($"P{i}Bet", Get<int[]>("BetArray")[0]);
-                var _i = i; 
-                EventManager.Bind($"OnP{i}BetIndexChanged", () => OnBetIndexChanged(_i));
-                EventManager.Bind($"OnP{i}BalanceOffsetChanged", () => OnBalanceOffsetChanged(_i));
+                var index = i; 
+                EventManager.Bind($"OnP{i}BetIndexChanged", () => OnBetIndexChanged(index));
+                EventManager.Bind($"OnP{i}BalanceOffsetChanged", () => OnBalanceOffsetChanged(index));
             }
         }
     }

@@ -56,8 +56,8 @@ namespace SolreTec.Common.SystemSrc
 
                 // JsonUtility cannot read a top-level JSON array, so the reply is wrapped in an
                 // object under "Array" to match WiFiNetworkList.
-                var listTest = JsonUtility.FromJson<WiFiNetworkList>("{\"Array\":" + res + "}");
-                return listTest.Array.ToList();
+                var networkList = JsonUtility.FromJson<WiFiNetworkList>("{\"Array\":" + res + "}");
+                return networkList.Array.ToList();
             });
         }
 

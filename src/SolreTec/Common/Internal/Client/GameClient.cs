@@ -206,9 +206,9 @@ namespace SolreTec.Common.Internal.Client
         req.Referrer = Settings.GlobalModel.GetLong("ReferrerId");
 
       // Without a client, for example while pings are running, the request fails as disconnected.
-      var connection = _gameTcpClient?.ObservableSend(req) ?? Observable.Throw<PClientResponse>(new DisconnectException());
+      var response = _gameTcpClient?.ObservableSend(req) ?? Observable.Throw<PClientResponse>(new DisconnectException());
       
-      return connection.Select(res =>
+      return response.Select(res =>
       {
         LogResponse(res);
 

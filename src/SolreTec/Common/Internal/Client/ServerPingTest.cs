@@ -16,7 +16,7 @@ namespace SolreTec.Common.Internal.Client
         /// <summary>
         /// The result is ignored.
         /// </summary>
-        private void GetBestAddressCallback(ServerAddressData obj) {
+        private void GetBestAddressCallback(ServerAddressData address) {
             
         }
     }

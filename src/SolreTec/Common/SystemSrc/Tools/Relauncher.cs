@@ -18,24 +18,24 @@ namespace SolreTec.Common.SystemSrc.Tools
 
         private void StartLauncher()
         {
-            var property = Screen.fullScreen ? "--fullscreen" : "";
+            var fullscreen = Screen.fullScreen ? "--fullscreen" : "";
             var quality = QualitySettings.GetQualityLevel();
             
             // Example: windowed at 1920x1080, quality 2 gives "  --height 1080 --width 1920
             // --quality 2". The empty fullscreen flag leaves an extra space.
-            var size = $" {property} --height {Screen.height} --width {Screen.width} --quality {quality}";
+            var arguments = $" {fullscreen} --height {Screen.height} --width {Screen.width} --quality {quality}";
 
             if (Cfg.TestMode)
             {
-                size += $" --test";
+                arguments += $" --test";
             }
             
-            Log.Info("Start game " + Application.dataPath + "/../../" + Cfg.GameCfg.LauncherName + ".exe " + size);
+            Log.Info("Start game " + Application.dataPath + "/../../" + Cfg.GameCfg.LauncherName + ".exe " + arguments);
             try
             {
                 // The path climbs two folders above the data folder. Quit only runs if
                 // Process.Start does not throw.
-                Process.Start(Application.dataPath + "/../../" + Cfg.GameCfg.LauncherName + ".exe", size);
+                Process.Start(Application.dataPath + "/../../" + Cfg.GameCfg.LauncherName + ".exe", arguments);
                 Application.Quit();
             }
             catch (Exception e)

@@ -96,9 +96,9 @@ namespace SolreTec.Common.SystemSrc.Updater
                         }
                     }
 
-                    foreach (var br in ex.ResponseHeaders)
+                    foreach (var header in ex.ResponseHeaders)
                     {
-                        _log.Debug($"{br.Key}:{br.Value}");
+                        _log.Debug($"{header.Key}:{header.Value}");
                     }
                 })
                 .Subscribe(x =>
@@ -138,8 +138,8 @@ namespace SolreTec.Common.SystemSrc.Updater
             string path = GetPath(fileName);
 
             Observable.FromCoroutine<long>(GetDownloadSize)
-                .ContinueWith(res => Observable.FromCoroutine<long>((bytes, cancellationToken) =>
-                    DownloadUpdate(bytes, cancellationToken, res, path)))
+                .ContinueWith(size => Observable.FromCoroutine<long>((observer, cancellationToken) =>
+                    DownloadUpdate(observer, cancellationToken, size, path)))
                 .ObserveOnMainThread()
                 .Timeout(TimeSpan.FromMinutes(30))
                 .CatchIgnore((WWWErrorException ex) =>
@@ -150,9 +150,9 @@ namespace SolreTec.Common.SystemSrc.Updater
                         _log.Error($"Error status code = {ex.StatusCode}");
                     }
 
-                    foreach (var br in ex.ResponseHeaders)
+                    foreach (var header in ex.ResponseHeaders)
                     {
-                        _log.Debug($"{br.Key}:{br.Value}");
+                        _log.Debug($"{header.Key}:{header.Value}");
                     }
                 })
                 .Subscribe(bytes =>

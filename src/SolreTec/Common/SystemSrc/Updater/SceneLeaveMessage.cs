@@ -34,7 +34,7 @@ namespace SolreTec.Common.SystemSrc.Updater
             SceneManager.activeSceneChanged -= SceneManagerOnactiveSceneChanged;
         }
 
-        private void SceneManagerOnactiveSceneChanged(Scene arg0, Scene arg1)
+        private void SceneManagerOnactiveSceneChanged(Scene from, Scene to)
         {
             Settings.GlobalModel.Set("SystemMessageShow", false);
         }
