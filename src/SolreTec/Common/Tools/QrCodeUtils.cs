@@ -53,7 +53,7 @@ namespace SolreTec.Common.Tools
                 }
 
                 padding = 1 - padding;
-                float ratio = (float) image.texture.width / (float) image.texture.height;
+                float ratio = (float) image.texture.width / image.texture.height;
                 var rect = new Rect(0, 0, parent.rect.width, parent.rect.height);
                 // At 90 or 270 degrees the image's width lies along the parent's height.
                 if (Mathf.RoundToInt(imageTransform.eulerAngles.z) % 180 == 90)

@@ -88,7 +88,7 @@ namespace SolreTec.Common.Internal.Client {
                     // receives 50.
                     if (newBalance < 0) {
                         if (!Settings.Model.GetBool(string.Format("P{0}WinOffsetBlock", b.Place))) {
-                            Settings.Model.Set(string.Format("P{0}BalanceOffset", b.Place), (long)(newOffset-newBalance));
+                            Settings.Model.Set(string.Format("P{0}BalanceOffset", b.Place), newOffset-newBalance);
                             Settings.Model.EventManager.Invoke(string.Format("OnP{0}WinOffset", b.Place), System.Math.Abs(newBalance));
                             
                         }

@@ -321,8 +321,7 @@ namespace SolreTec.Common.SystemSrc.Updater
             }
 
             var fInfoCache = new FileInfo(pathCache);
-            var alreadyLoaded = fInfoCache.Length;
-            return alreadyLoaded;
+            return fInfoCache.Length;
         }
 
 
