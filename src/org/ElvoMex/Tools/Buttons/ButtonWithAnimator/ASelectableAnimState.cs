@@ -44,9 +44,9 @@ namespace org.ElvoMex.Tools.Buttons.ButtonWithAnimator
             _selectable.OnChangeState -= OnChangeState;
         }
 
-        private void OnChangeState(BtnStateAnimType obj)
+        private void OnChangeState(BtnStateAnimType state)
         {
-            ApplyState(obj);
+            ApplyState(state);
         }
 
         protected virtual void StartThis()

@@ -26,7 +26,7 @@ namespace org.ElvoMex.Tools.Buttons.ButtonWithAnimator
             base.DoStateTransition(state, instant);
             
             // This holds the previous state, so the event fires only on an actual change.
-            var newState = CurrentState;
+            var previousState = CurrentState;
             CurrentState = state switch
             {
                 SelectionState.Normal or SelectionState.Selected => BtnStateAnimType.Normal,
@@ -36,7 +36,7 @@ namespace org.ElvoMex.Tools.Buttons.ButtonWithAnimator
                 _ => CurrentState
             };
 
-            if (newState != CurrentState)
+            if (previousState != CurrentState)
             {
                 OnChangeState?.Invoke(CurrentState);
             }
