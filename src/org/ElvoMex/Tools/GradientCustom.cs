@@ -31,11 +31,11 @@ namespace org.ElvoMex.Tools
         public void Init()
         {
             _weightSum = colors.Sum(c => c.weight);
-            float i = 0;
+            float cumulativeWeight = 0;
             foreach (var gradientColorItem in colors)
             {
-                i += gradientColorItem.weight;
-                gradientColorItem.Position = i / _weightSum;
+                cumulativeWeight += gradientColorItem.weight;
+                gradientColorItem.Position = cumulativeWeight / _weightSum;
             }
 
             _inited = true;
@@ -65,13 +65,11 @@ namespace org.ElvoMex.Tools
 
             for (int i = 0; i < colors.Count - 1; i++)
             {
+                if (rate <= colors[i + 1].Position)
                 {
-                    if (rate <= colors[i + 1].Position)
-                    {
-                        startColor = colors[i];
-                        endColor = colors[i + 1];
-                        break;
-                    }
+                    startColor = colors[i];
+                    endColor = colors[i + 1];
+                    break;
                 }
             }
 
